@@ -1,0 +1,46 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+
+namespace ZendeTia
+{
+    public partial class ToolBar : UserControl
+    {
+        private CardSearchWindow SearchBox;
+
+        private void AutocompleteSearchBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            AutocompleteSearchBox.Text = SearchBox.SearchText.Text;
+        }
+
+        private void AutocompleteSearchBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter)
+            {
+                SearchBox.Search(AutocompleteSearchBox.Text);
+            }
+        }
+        private void SearchButton_Click(object sender, RoutedEventArgs e)
+        {
+            SearchBox.Search(AutocompleteSearchBox.Text);
+        }
+
+        private void BtnShowSettings_Click(object sender, RoutedEventArgs e)
+        {
+            var Settings = new SettingsWindow();
+            Settings.Closed += (sender2, e2) =>
+                {
+                    if ((sender2 as ChildWindow).DialogResult == true)
+                    {
+                    }
+                };
+            Settings.Show();
+        }
+
+        private void AutocompleteSearchBox_Populating(object sender, PopulatingEventArgs e)
+        {
+            e.Cancel = true;
+        }
+    }
+}

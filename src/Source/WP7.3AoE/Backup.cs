@@ -1,0 +1,473 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.IO;
+
+namespace ZendeTia
+{
+    public partial class BackupRestore : ChildWindow
+    {
+        public event EventHandler<BackupRestoreArgs> Done;
+
+        protected virtual void OnDone(BackupRestoreArgs e)
+        {
+            if (null != Done) Done(this, e);
+        }
+
+        private static long GetUsedSpace(StorageSystem StorageSystem, string Path)
+        {
+            long usedSpace = 0;
+
+            string ColorsPath = System.IO.Path.Combine(Path, "Colors");
+            if (StorageSystem.DirectoryExists(ColorsPath))
+                foreach (string colorname in StorageSystem.GetFileNames(ColorsPath))
+                    usedSpace += StorageSystem.GetFileSize(System.IO.Path.Combine(ColorsPath, colorname));
+
+            usedSpace += StorageSystem.GetFileSize(System.IO.Path.Combine(Path, "frc.mp3"));
+
+            return usedSpace;
+        }
+
+        private static void RetrieveException(Exception e)
+        {
+            MessageBox.Show(e.Message, "Backup & Restore failed", MessageBoxButton.OK);
+        }
+
+        public BackupRestore()
+        {
+            // Required to initialize variables
+            InitializeComponent();
+        }
+
+        private void OKButton_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+        }
+
+        public bool Backup()
+        {
+            bool ret = false;
+
+            try
+            {
+                long usedSpace = GetUsedSpace(Storage.MainStorage, "");
+
+                if (Storage.BackupStorage.RequestFreeSpace(usedSpace))
+                {
+                    Title = "Backup in progress";
+
+                    progressBar1.Minimum = 0;
+                    progressBar1.Maximum = Storage.MainStorage.GetFileNames("Colors").Count();
+                    progressBar1.Value = 0;
+
+                    BackgroundWorker bw = new BackgroundWorker();
+
+                    bw.WorkerReportsProgress = true;
+                    bw.DoWork += new DoWorkEventHandler(backupworker_DoWork);
+                    bw.ProgressChanged += new ProgressChangedEventHandler(backupworker_ProgressChanged);
+                    bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backupworker_RunWorkerCompleted);
+
+                    bw.RunWorkerAsync();
+
+                    ret = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                RetrieveException(ex);
+            }
+
+            return ret;
+        }
+
+        void backupworker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            progressBar1.Value = progressBar1.Value + 1;
+        }
+
+        void backupworker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (null != e.Result)
+            {
+                MessageBox.Show(((Exception)e.Result).Message);
+            }
+            DialogResult = true;
+
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Backup,true));
+        }
+
+        void backupworker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker bw = (BackgroundWorker)sender;
+
+            e.Result = null;
+
+            int progress = 0;
+
+            try
+            {
+                string BackupsPath = "Backups/";
+
+                Storage.BackupStorage.CreateDirectory(BackupsPath);
+                string BackupPath = System.IO.Path.Combine(BackupsPath, DateTime.Now.Ticks.ToString());
+                Storage.BackupStorage.CreateDirectory(BackupPath);
+                string ColorsBackupPath = System.IO.Path.Combine(BackupPath, "Colors");
+                Storage.BackupStorage.CreateDirectory(ColorsBackupPath);
+
+                Storage.BackupStorage.CopyFrom(Storage.MainStorage, "frc.mp3", System.IO.Path.Combine(BackupPath, "frc.mp3"));
+
+                foreach (string colorname in Storage.MainStorage.GetFileNames(@"Colors"))
+                {
+                    Storage.BackupStorage.CopyFrom(Storage.MainStorage, System.IO.Path.Combine(@"Colors", colorname), System.IO.Path.Combine(ColorsBackupPath, colorname));
+                    bw.ReportProgress(++progress);
+                }
+            }
+            catch (Exception ex) { e.Result = ex;  }
+        }
+
+
+        public bool Restore(DateTime? point)
+        {
+            bool ret = false;
+
+            try
+            {
+                if (point.HasValue)
+                {
+                    string backuppath = System.IO.Path.Combine("Backups/", point.Value.Ticks.ToString());
+                    string colorspath = System.IO.Path.Combine(backuppath, "Colors");
+
+                    long usedSpace = GetUsedSpace(Storage.BackupStorage, backuppath);
+
+                    if (Storage.MainStorage.RequestTotalSpace(usedSpace))
+                    {
+                        Title = "Restore in progress";
+
+                        progressBar1.Minimum = 0;
+                        progressBar1.Maximum = Storage.BackupStorage.GetFileNames(colorspath).Count();
+                        progressBar1.Value = 0;
+
+                        BackgroundWorker bw = new BackgroundWorker();
+
+                        bw.WorkerReportsProgress = true;
+                        bw.DoWork += new DoWorkEventHandler(restoreworker_DoWork);
+                        bw.ProgressChanged += new ProgressChangedEventHandler(restoreworker_ProgressChanged);
+                        bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(restoreworker_RunWorkerCompleted);
+
+                        bw.RunWorkerAsync(point);
+
+                        ret = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                RetrieveException(ex);
+            }
+
+            return ret;
+        }
+
+        void restoreworker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            progressBar1.Value = progressBar1.Value + 1;
+        }
+
+        void restoreworker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (null != e.Result)
+            {
+                MessageBox.Show(((Exception)e.Result).Message);
+            }
+            DialogResult = true;
+
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Restore, true));
+        }
+
+        void restoreworker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker bw = (BackgroundWorker)sender;
+
+            e.Result = null;
+
+            int progress = 0;
+
+            try
+            {
+                DateTime? point = (DateTime?)e.Argument;
+
+                string BackupPath = System.IO.Path.Combine("Backups/", point.Value.Ticks.ToString());
+                string ColorsBackupPath = System.IO.Path.Combine(BackupPath, "Colors");
+
+                // clean up main storage
+                Storage.MainStorage.DeleteFile("frc.mp3");
+                Storage.MainStorage.DeleteDirectory("colors");
+                Storage.MainStorage.CreateDirectory("colors");
+
+                foreach (string colorname in Storage.BackupStorage.GetFileNames(ColorsBackupPath))
+                {
+                    // and restore files
+                    Storage.MainStorage.CopyFrom(Storage.BackupStorage, System.IO.Path.Combine(ColorsBackupPath, colorname), System.IO.Path.Combine("colors", colorname));
+                    bw.ReportProgress(++progress);
+                }
+
+                // and restore files
+                Storage.MainStorage.CopyFrom(Storage.BackupStorage, System.IO.Path.Combine(BackupPath, "frc.mp3"), "frc.mp3");
+            }
+            catch (Exception ex) { e.Result = ex; }
+        }        
+
+
+        public bool Delete(DateTime? point)
+        {
+            bool ret = false;
+
+            try
+            {
+                if (point.HasValue)
+                {
+                    string BackupPath = System.IO.Path.Combine("Backups/", point.Value.Ticks.ToString());
+                    string ColorsBackupPath = System.IO.Path.Combine(BackupPath, "Colors");
+
+                    Title = "Deletion in progress";
+
+                    progressBar1.Minimum = 0;
+                    progressBar1.Maximum = Storage.BackupStorage.GetFileNames(ColorsBackupPath).Count();
+                    progressBar1.Value = 0;
+
+                    BackgroundWorker bw = new BackgroundWorker();
+
+                    bw.WorkerReportsProgress = true;
+                    bw.DoWork += new DoWorkEventHandler(deleteworker_DoWork);
+                    bw.ProgressChanged += new ProgressChangedEventHandler(deleteworker_ProgressChanged);
+                    bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(deleteworker_RunWorkerCompleted);
+
+                    bw.RunWorkerAsync(point);
+
+                    ret = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                RetrieveException(ex);
+            }
+
+            return ret;
+        }
+        
+        void deleteworker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            progressBar1.Value = progressBar1.Value + 1;
+        }
+
+        void deleteworker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (null != e.Result)
+            {
+                MessageBox.Show(((Exception)e.Result).Message);
+            }
+            DialogResult = true;
+
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Delete, true));
+        }
+
+        void deleteworker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker bw = (BackgroundWorker)sender;
+
+            e.Result = null;
+
+            int progress = 0;
+
+            try
+            {
+                DateTime? point = (DateTime?)e.Argument;
+
+                string BackupPath = System.IO.Path.Combine("Backups/", point.Value.Ticks.ToString());
+                string ColorsBackupPath = System.IO.Path.Combine(BackupPath, "Colors");
+
+                foreach (string colorname in Storage.BackupStorage.GetFileNames(ColorsBackupPath))
+                {
+                    Storage.BackupStorage.DeleteFile(System.IO.Path.Combine(ColorsBackupPath, colorname));
+                    bw.ReportProgress(++progress);
+                }
+
+                Storage.BackupStorage.DeleteDirectory(BackupPath);
+            }
+            catch (Exception ex) { e.Result = ex; }
+        }
+        
+
+        public void ImportIsolatedStorage()
+        {
+            try
+            {
+                long usedSpace = GetUsedSpace(StorageSystemLocal.Instance,"");
+
+                if (StorageSystemIsolated.Instance.RequestTotalSpace(usedSpace))
+                {
+                    Title = "Import in progress";
+
+                    progressBar1.Minimum = 0;
+                    progressBar1.Maximum = StorageSystemLocal.Instance.GetFileNames(@"colors").Count();
+                    progressBar1.Value = 0;
+
+                    BackgroundWorker bw = new BackgroundWorker();
+
+                    bw.WorkerReportsProgress = true;
+                    bw.DoWork += new DoWorkEventHandler(importworker_DoWork);
+                    bw.ProgressChanged += new ProgressChangedEventHandler(importworker_ProgressChanged);
+                    bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(importworker_RunWorkerCompleted);
+
+                    bw.RunWorkerAsync();
+
+                    Show();
+                }
+            }
+            catch (Exception ex)
+            {
+                RetrieveException(ex);
+            }
+        }
+
+        void importworker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            progressBar1.Value = progressBar1.Value + 1;
+        }
+
+        void importworker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (null != e.Result)
+            {
+                MessageBox.Show(((Exception)e.Result).Message);
+            }
+            DialogResult = true;
+
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Import, true));
+        }
+
+        void importworker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker bw = (BackgroundWorker)sender;
+
+            e.Result = null;
+
+            int progress = 0;
+
+            try
+            {
+                StorageSystem IS1 = StorageSystemLocal.Instance;
+                StorageSystem IS2 = StorageSystemIsolated.Instance;
+
+                // clean up destination storage
+                IS2.DeleteFile("frc.mp3");
+                IS2.DeleteDirectory("colors");
+
+                // copy all source storage to destination storage
+                if (IS1.DirectoryExists("colors"))
+                {
+                    IS2.CreateDirectory("colors");
+
+                    foreach (string colorname in IS1.GetFileNames(@"colors"))
+                    {
+                        IS2.CopyFrom(IS1, System.IO.Path.Combine(@"colors", colorname), System.IO.Path.Combine(@"colors", colorname));
+                        bw.ReportProgress(++progress);
+                    }
+                }
+
+                IS2.CopyFrom(IS1, "frc.mp3", "frc.mp3");
+            }
+            catch (Exception ex) { e.Result = ex; }
+        }
+
+
+        public void ExportIsolatedStorage()
+        {
+            try
+            {
+                long usedSpace = GetUsedSpace(StorageSystemIsolated.Instance,"");
+
+                if (StorageSystemLocal.Instance.RequestTotalSpace(usedSpace))
+                {
+                    Title = "Export in progress";
+
+                    progressBar1.Minimum = 0;
+                    progressBar1.Maximum = StorageSystemIsolated.Instance.GetFileNames(@"colors").Count();
+                    progressBar1.Value = 0;
+
+                    BackgroundWorker bw = new BackgroundWorker();
+
+                    bw.WorkerReportsProgress = true;
+                    bw.DoWork += new DoWorkEventHandler(exportworker_DoWork);
+                    bw.ProgressChanged += new ProgressChangedEventHandler(exportworker_ProgressChanged);
+                    bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(exportworker_RunWorkerCompleted);
+
+                    bw.RunWorkerAsync();
+
+                    Show();
+                }
+            }
+            catch (Exception ex)
+            {
+                RetrieveException(ex);
+            }
+        }
+
+        void exportworker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            progressBar1.Value = progressBar1.Value + 1;
+        }
+
+        void exportworker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (null != e.Result)
+            {
+                MessageBox.Show(((Exception)e.Result).Message);
+            }
+            DialogResult = true;
+
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Export, true));
+        }
+
+        void exportworker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker bw = (BackgroundWorker)sender;
+
+            e.Result = null;
+
+            int progress = 0;
+
+            try
+            {
+                StorageSystem IS1 = StorageSystemIsolated.Instance;
+                StorageSystem IS2 = StorageSystemLocal.Instance;
+
+                // clean up destination storage
+                IS2.DeleteFile("frc.mp3");
+                IS2.DeleteDirectory("colors");
+
+                // copy all source storage to destination storage
+                if (IS1.DirectoryExists("colors"))
+                {
+                    IS2.CreateDirectory("colors");
+
+                    foreach (string colorname in IS1.GetFileNames(@"colors"))
+                    {
+                        IS2.CopyFrom(IS1, System.IO.Path.Combine(@"colors", colorname), System.IO.Path.Combine(@"colors", colorname));
+                        bw.ReportProgress(++progress);
+                    }
+                }
+
+                IS2.CopyFrom(IS1, "frc.mp3", "frc.mp3");
+            }
+            catch (Exception ex) { e.Result = ex; }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZendeTia
+{
+    public class CardStatistics
+    {
+        public int Correct { get; set; }
+        public int Missed { get; set; }
+        
+        public int New { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZendeTia
+{
+    public interface ISerialization
+    {
+        void Save();
+    }
+}

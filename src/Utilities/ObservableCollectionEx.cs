@@ -1,0 +1,11 @@
+using System.Collections.ObjectModel;
+using System.Windows;
+
+
+namespace ZendeTia
+{
+    public class UIElementCollectionEx : Collection<UIElement>
+    {
+        public UIElementCollectionEx() : base() { }
+    }
+}

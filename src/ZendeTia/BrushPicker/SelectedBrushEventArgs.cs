@@ -1,0 +1,10 @@
+using System;
+using System.Windows.Media;
+
+namespace ZendeTia
+{
+    public class SelectedBrushEventArgs : EventArgs
+    {
+        public readonly Brush SelectedBrush;
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+
+namespace ZendeTia {
+    public partial class FormatCardsProgress : ChildWindow {
+        public FormatCardsProgress() {
+            InitializeComponent();
+        }
+    }
+}

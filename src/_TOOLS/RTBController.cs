@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace ZendeTia {
+    public class RTBController {
+        private RichTextBox richTextBox;
+        private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e) {
+            e.Handled = true;
+        }
+        private void OnMouseRightButtonUp(object sender, MouseButtonEventArgs e) {
+            RTBContextMenu contextMenu = new RTBContextMenu(this.richTextBox);
+            contextMenu.Show(e.GetPosition(Application.Current.RootVisual));
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Xml.XPath;
+
+namespace ZendeTia.Tools {
+    internal class TypeHolder<T> {
+        public TypeHolder() {
+        }
+    }
+}

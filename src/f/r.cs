@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using System.Windows.Media;
+
+namespace ZendeTia {
+    internal class ColorHelper {
+        private const byte Maximum = 255;
+        private const byte Minimum = 0;
+
+        public Color SpectrumIterator(double hue) {
+            hue *= 6;
+            byte remainder = (byte)(hue % 255d);
+            switch ((int)(hue / 255.0d)) {
+                case 0:                    
+                    return Color.FromArgb(255, 255, remainder, 0);
+                case 1:                    
+                    return Color.FromArgb(255, (byte)(255 - remainder), 255, 0);
+                case 2:                    
+                    return Color.FromArgb(255, 0, 255, remainder);
+                case 3:                    
+                    return Color.FromArgb(255, 0, (byte)(255 - remainder), 255);
+                case 4:
+                    return Color.FromArgb(255, remainder, 0, 255);
+                case 5:
+                    return Color.FromArgb(255, 255, 0, (byte)(255 - remainder));
+                case 6:
+                    return Color.FromArgb(255, 255, remainder, 0);
+                default:
+                    break;
+            }
+            return Colors.Black;
+        }
+
+        public String GetRGB(Color color) {
+
+            return string.Format("R:{0} G:{1}, B:{2}", color.R.ToString(), color.G.ToString(), color.B.ToString());
+        }
+
+        public Color GetColor(double hue, double sat, double val) {
+            hue /= 360d;
+            if (!(sat > 0d))  // return early if grayscale
+            {
+                byte gray = (byte)(val * 255d);
+                return Color.FromArgb(255, gray, gray, gray);
+            }
+            double var_h = hue * 6d;
+            if (var_h >= 6d)
+                var_h = 0d;  // H must be < 1.
+            int var_i = (int)Math.Floor(var_h);
+            byte v_val = (byte)Math.Round(255d * val);
+            byte v = (byte)Math.Round(255d * val * (1d - sat));
+            byte p = (byte)Math.Round(255d * val * (1d - (sat * (var_h - var_i))));
+            byte t = (byte)Math.Round(255d * val * (1d - (sat * (1d - (var_h - var_i)))));
+            switch (var_i) {
+                case 0:
+                    return Color.FromArgb(255, v_val, t, v);
+                case 1:
+                    return Color.FromArgb(255, p, v_val, v);
+                case 2:
+                    return Color.FromArgb(255, v, v_val, t);
+                case 3:
+                    return Color.FromArgb(255, v, p, v_val);
+                case 4:
+                    return Color.FromArgb(255, t, v, v_val);
+                case 5:
+                    return Color.FromArgb(255, v_val, v, p);
+                default:
+                    return Color.FromArgb(0, 0, 0, 0);
+            }
+        }
+
+        const double hueScale = 60d;
+        // http://en.wikipedia.org/wiki/HSL_and_HSV#Converting_from_RGB_to_HSL_or_HSV
+
+        public RColorConvert.RHSVColor ConvertToRHSV(Color c) {
+        
+            // HSL header says: 
+                                // Returned triplet consists of: 
+                                // - A hue, from 0 (red) to 360 (purple) degrees; undefined when there is no saturation. 
+                                // - A saturation in the range of 0..1 (0% to 100%) 
+                                // - A value in the range of 0..100% (0..1)
+        
+            double max, min, R, G, B, H, V;
+
+            R = c.R / 255D;  // Where R, G and B are your chosen RGB values
+            G = c.G / 255D;  // where R, G, B values are between 0 and 255
+            B = c.B / 255D;
+
+            max = Math.Max(R, Math.Max(G, B)); // Let MAX be equal to your highest value of R, G, or B
+            min = Math.Min(R, Math.Min(G, B)); // Let MIN be equal to your lowest value of R, G, or B
+
+            if (max == min) { // if max == min, then set H = 0
+                H = 0d;
+            } else if (max == R && G >= B) {
+                H = hueScale * (G - B) / (max - min) + 0 * hueScale;
+            } else if (max == R && G < B) {
+                H = hueScale * (G - B) / (max - min) + 6 * hueScale;
+            } else if (max == G) {
+                H = hueScale * (B - R) / (max - min) + 2 * hueScale;
+            } else if (max == B) {
+                H = hueScale * (R - G) / (max - min) + 4 * hueScale;
+            } else {
+                H = 0d;
+            }
+
+            double S;
+            if (max == 0d) {
+                S = 0d;
+            } else {
+                S = 1d - (min / max);
+            }
+
+            V = max;              
+            if (double.IsNaN(H)) {
+                H = 0d;
+            }
+
+            return new RColorConvert.RHSVColor(H, S, V);
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Windows.Media;
+
+namespace ZendeTia
+{
+    public class SelectedColorEventArgs : EventArgs
+    {
+        public readonly Color SelectedColor;
+    }
+}
