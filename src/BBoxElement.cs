@@ -39,6 +39,30 @@ namespace ZendeTia
 
         private static readonly Brush BorderColorBrush = new SolidColorBrush(Color.FromArgb(255, 100, 149, 237));
 
+        public BBoxElement()
+        {
+            Rectangle body = new Rectangle();
+            body.Stroke = BorderColorBrush;
+            body.StrokeThickness = 1.0;
+            body.Fill = new SolidColorBrush(Colors.Transparent);
+            body.Cursor = Cursors.Hand;
+            body.MouseLeftButtonDown += new MouseButtonEventHandler(this.body_MouseLeftButtonDown);
+            body.MouseMove += new MouseEventHandler(this.body_MouseMove);
+            body.MouseLeftButtonUp += new MouseButtonEventHandler(this.body_MouseLeftButtonUp);
+            this.Children.Add(body);
+
+            foreach (VerticalAlignment vertAlignment in new[] { VerticalAlignment.Top, VerticalAlignment.Center, VerticalAlignment.Bottom })
+            {
+                foreach (HorizontalAlignment horzAlignment in new[] { HorizontalAlignment.Left, HorizontalAlignment.Center, HorizontalAlignment.Right })
+                {
+                    if (vertAlignment != VerticalAlignment.Center || horzAlignment != HorizontalAlignment.Center)
+                    {
+                        this.MakeControlPoint(horzAlignment, vertAlignment);
+                    }
+                }
+            }
+        }
+
         private void body_MouseMove(object sender, MouseEventArgs e)
         {
             if (this._bodyDragStartPoint != null)

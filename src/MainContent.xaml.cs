@@ -39,7 +39,8 @@ namespace ZendeTia
         {
             InitializeComponent();
 
-            App.Instance.SelectedCardSetChanged += OnCardSetChanged;
+            StorageBrowser.SelectedCardSetChanged += OnCardSetChanged;
+            licenseCode = new LicenseCode();
         }
 
         private void OnEditStorage(object sender, RoutedEventArgs e)
@@ -71,10 +72,11 @@ namespace ZendeTia
         public void AddCard()
         {
             Card card;
-            if (StorageBrowser.TotalCardCount < 40) card = cardSet.AddCard();
+            if (StorageBrowser.TotalCardCount < 40 || licenseCode.isValidLicense()) card = cardSet.AddCard();
             else
             {
                 TrialMode newWin = new TrialMode();
+                newWin.Closed += (s, e) => licenseCode.Show();
                 newWin.Show();
                 return;
             }

@@ -34,6 +34,10 @@ namespace ZendeTia
         public CardSearchWindow()
         {
             InitializeComponent();
+            _BackgroundWorker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            _BackgroundWorker.DoWork += BackgroundWorker_DoWork;
+            _BackgroundWorker.ProgressChanged += BackgroundWorker_ProgressChanged;
+            _BackgroundWorker.RunWorkerCompleted += BackgroundWorker_RunWorkerCompleted;
         }
 
         void OnKeyDown(object sender, KeyEventArgs e)

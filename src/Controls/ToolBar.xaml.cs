@@ -9,6 +9,13 @@ namespace ZendeTia
     {
         private CardSearchWindow SearchBox;
 
+        public ToolBar()
+        {
+            InitializeComponent();
+            SearchBox = new CardSearchWindow();
+            AutocompleteSearchBox.KeyDown += AutocompleteSearchBox_KeyDown;
+        }
+
         private void AutocompleteSearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             AutocompleteSearchBox.Text = SearchBox.SearchText.Text;

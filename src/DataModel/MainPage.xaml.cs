@@ -13,6 +13,12 @@ namespace ZendeTia
     {
         private MainContent mainContent;
 
+        public MainPage()
+        {
+            InitializeComponent();
+            InitializeMainContent();
+        }
+
         public MainContent MainContent
         {
             get

@@ -10,6 +10,11 @@ namespace ZendeTia
         private string answer;
         private string question;
 
+        public PromptWindow()
+        {
+            InitializeComponent();
+        }
+
         private void TxtBox_Loaded(object sender, RoutedEventArgs e)
         {
             if (!string.IsNullOrWhiteSpace(Question))

@@ -26,6 +26,14 @@ namespace ZendeTia
         }
 
         /// <summary>
+        /// The application's data folder, relative to its folder in the user's documents folder.
+        /// </summary>
+        public static string FlashcardsPath
+        {
+            get { return string.Empty; }
+        }
+
+        /// <summary>
         /// Private constructor.
         /// </summary>
         private StorageSystemLocal()

@@ -21,6 +21,14 @@ namespace ZendeTia
 
         private Window rootWindow;
 
+        public App()
+        {
+            this.Startup += this.Application_Startup;
+            this.Exit += this.Application_Exit;
+            this.UnhandledException += this.Application_UnhandledException;
+            InitializeComponent();
+        }
+
         void Application_Startup(object sender, StartupEventArgs e)
         {
             if (Application.Current.IsRunningOutOfBrowser)
@@ -104,6 +112,7 @@ namespace ZendeTia
                 // User already has the latest version
                 RootVisual = new MainPage();
                 rootWindow.Closing += rootWindow_Closing;
+                LinkedImagesCheck.Check();
             }
             else
             {

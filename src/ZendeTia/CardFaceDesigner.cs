@@ -19,6 +19,14 @@ namespace ZendeTia {
 
         private OnThumbnailChanged ThumbnailChanged_Callback;
 
+        public CardFaceDesigner() {
+            DefaultStyleKey = typeof(CardFaceDesigner);
+            SelectedElementContorller = new DesignerController();
+            SelectedElementContorller.SelectedElementChanged += SelectedElementContorller_SelectedElementChanged;
+            SelectedElementContorller.SelectedObjectDragged += SelectedElementContorller_ElementChanged;
+            SizeChanged += CardFaceDesigner_SizeChanged;
+        }
+
         public event OnThumbnailChanged ThumbnailChanged {
             add {
                 OnThumbnailChanged _prevHandler;

@@ -191,6 +191,7 @@ namespace ZendeTia
             string stringToPass;
             byte[] postBytes;
 
+            state = new RequestState();
             StringBuilder toPass = new StringBuilder(1000);
             transactionId = rand.Next(10000000);
             toPass.Append("<P><V9.");

@@ -38,6 +38,23 @@ namespace ZendeTia
 		private bool cancelled;
 		private bool webClientBusy, progressBusy;
 
+		public LinkedImagesWindow( )
+		{
+			InitializeComponent( );
+
+			ss = Storage.MainStorage;
+			webClient = new WebClient( );
+			assets = new List<XElement>( );
+			loadedAssets = new List<XElement>( );
+			loadLinkedImagesWorker = new BackgroundWorker( );
+			unloadLinkedImagesWorker = new BackgroundWorker( );
+
+			InitializeLoadLinkedImages( );
+			InitializeUnloadLinkedImages( );
+
+			Closing += LinkedImagesWindow_Closing;
+		}
+
 		private void LinkedImagesWindow_Closing( object sender, CancelEventArgs e )
 		{
 			if( webClient.IsBusy )
@@ -236,9 +253,9 @@ namespace ZendeTia
 				try
 				{
 					string name = Guid.NewGuid( ).ToString( );
-					string path = Path.Combine( "Binary Files", name );
+					string path = Path.Combine( "colors", name );
 
-					ss.CreateDirectory( "Binary Files" );
+					ss.CreateDirectory( "colors" );
 
 					try
 					{
@@ -383,7 +400,7 @@ namespace ZendeTia
 					{
 						string f = filepath.Value;
 
-						string path = Path.Combine( "Binary Files", f );
+						string path = Path.Combine( "colors", f );
 
 						filepath.Remove( );
 

@@ -12,6 +12,10 @@ namespace ZendeTia
 {
     public partial class Print4 : Page
     {
+        public Print4()
+        {
+            InitializeComponent();
+        }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Input;
@@ -43,6 +44,36 @@ namespace ZendeTia
         int countNew;
         GotoCardDialog gotoCardDialog;
         bool isFirstFace;
+
+        const string View_PlaylistNewUnviewedCards = "New/unviewed cards";
+        const string View_PlaylistAllCards = "All cards";
+        const string View_PlaylistMissed = "Missed";
+        const string View_PlaylistReviewMissed = "Review missed";
+        const string View_PlaylistReview = "Review";
+        const string View_PlaylistFurtherReview = "Further review";
+        const string View_PlaylistWithdrawn = "Withdrawn";
+
+        public PlayControl()
+        {
+            cards = new List<Card>();
+            cardOrder = new List<int>();
+            InitializeComponent();
+            gotoCardDialog = new GotoCardDialog();
+            progressBarTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(Settings.Instance.AdvanceDelay * 10) };
+            progressBarTimer.Tick += new EventHandler(clockTimerProgressBar_Tick);
+            foreach (var view in new[] { View_PlaylistNewUnviewedCards, View_PlaylistAllCards, View_PlaylistMissed, View_PlaylistReviewMissed,
+                View_PlaylistReview, View_PlaylistFurtherReview, View_PlaylistWithdrawn })
+            {
+                cbPlaySelection.Items.Add(new ComboBoxItem() { Content = view });
+            }
+            cbPlaySelection.SelectedIndex = 0;
+            cbPlaySelection.SelectionChanged += cbPlaySelection_SelectionChanged;
+            TxtAdvanceDelay.SetBinding(TextBox.TextProperty, new Binding("AdvanceDelay") { Source = Settings.Instance, Mode = BindingMode.TwoWay });
+            Settings.Instance.PropertyChanged += Settings_PropertyChanged;
+            KeyUp += UserControl_KeyUp;
+            spNormalViewSelection.Visibility = spNormalButtons.Visibility = Settings.Instance.PlayMode ? Visibility.Visible : Visibility.Collapsed;
+            spSpacedButtons.Visibility = spReview.Visibility = Settings.Instance.PlayMode ? Visibility.Collapsed : Visibility.Visible;
+        }
 
         public void StopTimers()
         {

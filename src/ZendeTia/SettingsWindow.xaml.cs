@@ -139,10 +139,10 @@ namespace ZendeTia
         {
             var brea = (BackupRestoreArgs)e;
             switch (brea.Type) {
-                case BackupRestoreActionType.Restore:
+                case BackupRestoreArgs.BackupRestoreOperation.Restore:
                     App.Instance.MainContent.StorageBrowser.Load();
                     break;
-                case BackupRestoreActionType.Delete:
+                case BackupRestoreArgs.BackupRestoreOperation.Delete:
                     UpdateRestorePoints();
                     break;
             }

@@ -32,6 +32,12 @@ namespace ZendeTia
         internal ZendeTia.TreeViewEx TreeViewStorage;
         private bool _contentLoaded;
 
+        public StorageBrowser()
+        {
+            InitializeComponent();
+            Load();
+        }
+
         public void ClearDirtyCardGroups()
         {
             foreach (var group in cardGroups)

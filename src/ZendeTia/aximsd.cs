@@ -7,6 +7,11 @@ namespace ZendeTia
 {
     public partial class GotoCardDialog : ChildWindow
     {
+        public GotoCardDialog()
+        {
+            InitializeComponent();
+        }
+
         private void OnKeyUpEvent(object sender, KeyEventArgs e)
         {
             switch (e.Key)

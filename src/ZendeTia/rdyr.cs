@@ -9,6 +9,11 @@ namespace ZendeTia
     {
         #region "Public"
 
+        public RibbonGroupAsset()
+        {
+            InitializeComponent();
+        }
+
         public void OnDesignerSelectedElement(CardFaceDesigner designer, FrameworkElement element)
         {
             ((DeleteAssetCommand)Resources["DeleteAssetCommand"]).Designer = designer;

@@ -8,6 +8,11 @@ namespace ZendeTia
 {
 	public partial class ExitSaveConfirmation : ChildWindow
 	{
+        public ExitSaveConfirmation()
+        {
+            InitializeComponent();
+        }
+
         void OnKeyUpEvent(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)

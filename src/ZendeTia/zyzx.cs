@@ -12,6 +12,12 @@ namespace ZendeTia
         private Popup _symbolContainer;
 
         #region"Public"
+
+        public RibbonGroupInsert()
+        {
+            InitializeComponent();
+            _symbolContainer = new Popup { Child = new SymbolsControl { Command = (InsertSymbolCommand)Resources["InsertSymbolCommand"] } };
+        }
         
         public void OnSelectedElementChanged(FrameworkElement element)
         {
@@ -109,6 +115,7 @@ namespace ZendeTia
             p.Y += 80.0;
             _symbolContainer.HorizontalOffset = p.X;
             _symbolContainer.VerticalOffset = p.Y;
+            _symbolContainer.IsOpen = true;
         }
 
         #endregion

@@ -33,7 +33,12 @@ namespace ZendeTia {
     }
 
     public class BackupRestoreArgs : EventArgs {
-        public readonly int Type;
+        public enum BackupRestoreOperation { Backup, Restore, Delete, Import, Export }
+        public BackupRestoreArgs(BackupRestoreOperation type, bool success) {
+            Type = type;
+            Success = success;
+        }
+        public readonly BackupRestoreOperation Type;
         public readonly bool Success;
     }
 }

@@ -5,6 +5,11 @@ using System.Windows.Input;
 namespace ZendeTia {
     public class RTBController {
         private RichTextBox richTextBox;
+        public RTBController(RichTextBox richTextBox) {
+            this.richTextBox = richTextBox;
+            richTextBox.MouseRightButtonDown += OnMouseRightButtonDown;
+            richTextBox.MouseRightButtonUp += OnMouseRightButtonUp;
+        }
         private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e) {
             e.Handled = true;
         }

@@ -18,6 +18,18 @@ namespace ZendeTia
       Loaded += MediaPlayer_Loaded;
       }
 
+    public MediaPlayer(string fileName) : this()
+      {
+      _source = fileName;
+      Content = GetVideoService(fileName);
+      }
+
+    public MediaPlayer(Uri uri) : this()
+      {
+      _source = uri;
+      Content = GetVideoService(uri);
+      }
+
     private void MediaPlayer_Loaded(object sender, RoutedEventArgs e)
       {
       if (_stream != null)

@@ -20,6 +20,11 @@ namespace ZendeTia
         Button italicButton;
         Button underlineButton;
 
+        public RTBContextMenu(RichTextBox richTextBox)
+        {
+            this.richTextBox = richTextBox;
+        }
+
         protected override FrameworkElement GetContent()
         {
             // tool box

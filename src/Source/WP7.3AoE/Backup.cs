@@ -64,7 +64,7 @@ namespace ZendeTia
                     Title = "Backup in progress";
 
                     progressBar1.Minimum = 0;
-                    progressBar1.Maximum = Storage.MainStorage.GetFileNames("Colors").Count();
+                    progressBar1.Maximum = Storage.MainStorage.GetFileNames("colors").Count();
                     progressBar1.Value = 0;
 
                     BackgroundWorker bw = new BackgroundWorker();
@@ -123,9 +123,9 @@ namespace ZendeTia
 
                 Storage.BackupStorage.CopyFrom(Storage.MainStorage, "frc.mp3", System.IO.Path.Combine(BackupPath, "frc.mp3"));
 
-                foreach (string colorname in Storage.MainStorage.GetFileNames(@"Colors"))
+                foreach (string colorname in Storage.MainStorage.GetFileNames(@"colors"))
                 {
-                    Storage.BackupStorage.CopyFrom(Storage.MainStorage, System.IO.Path.Combine(@"Colors", colorname), System.IO.Path.Combine(ColorsBackupPath, colorname));
+                    Storage.BackupStorage.CopyFrom(Storage.MainStorage, System.IO.Path.Combine(@"colors", colorname), System.IO.Path.Combine(ColorsBackupPath, colorname));
                     bw.ReportProgress(++progress);
                 }
             }

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using ZendeTia.Storage;
 using System.Xml.Linq;
 using System.Xml.XPath;
 
@@ -19,6 +18,12 @@ namespace ZendeTia
         private ObservableCollection<CardSet> _cardSets;
         private bool _filled;
         private ReadOnlyObservableCollection<CardSet> _cardSetsReadOnly;
+        public CardGroup(XElement element) : base(element)
+        {
+            _cardSets = new ObservableCollection<CardSet>();
+            _cardSetsReadOnly = new ReadOnlyObservableCollection<CardSet>(_cardSets);
+            PropertyChanged += ThisPropertyChanged;
+        }
         private void ThisPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsDirty")

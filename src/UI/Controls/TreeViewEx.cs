@@ -5,7 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Collections;
 using Telerik.Windows.Data;
-using ZendeTia.Editing;
 
 namespace ZendeTia
 {

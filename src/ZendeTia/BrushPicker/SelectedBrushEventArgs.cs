@@ -6,5 +6,10 @@ namespace ZendeTia
     public class SelectedBrushEventArgs : EventArgs
     {
         public readonly Brush SelectedBrush;
+
+        public SelectedBrushEventArgs(Brush selectedBrush)
+        {
+            SelectedBrush = selectedBrush;
+        }
     }
 }

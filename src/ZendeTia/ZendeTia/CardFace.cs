@@ -18,6 +18,12 @@ namespace ZendeTia
         private bool isDirty;
         private bool isFront;
 
+        public CardFace(XElement element, bool isFront)
+        {
+            this.element = element;
+            IsFront = isFront;
+        }
+
         /// <summary>
         /// Notifies listeners when a property has changed.
         /// </summary>

@@ -23,6 +23,24 @@ namespace ZendeTia
         private double _fontsize;
         private int _max;
 
+        public FormatCardsDialog()
+        {
+            InitializeComponent();
+            _formatCardsProgress = new FormatCardsProgress();
+            _filteredCards = new List<XElement>();
+            foreach (string font in new[] { "Portable User Interface", "Arial", "Courier New", "Georgia", "Times New Roman", "Verdana" })
+            {
+                CBoxFonts.Items.Add(new ComboBoxItem { Content = font, Tag = font });
+            }
+            foreach (double size in new double[] { 11, 12, 14, 16, 20, 24, 32, 48 })
+            {
+                cmbFontSizes.Items.Add(size);
+            }
+            CBoxFonts.SelectedIndex = 0;
+            cmbFontSizes.SelectedIndex = 0;
+            KeyDown += FormatCardsDialog_KeyDown;
+        }
+
         /// <summary>
         /// The OK button was clicked
         /// </summary>

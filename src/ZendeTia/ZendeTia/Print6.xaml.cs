@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Resources;
 using System.Windows.Browser;
-using VideoPlayer;
 using System.Xml.XPath;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
@@ -14,6 +13,10 @@ namespace ZendeTia
 {
     public partial class Print6 : Page
     {
+        public Print6()
+        {
+            InitializeComponent();
+        }
 
 
         // Executes when the user navigates to this page.

@@ -23,6 +23,11 @@ namespace ZendeTia
         private Brush customColor;
         private ObservableCollection<Brush> colors;
 
+        public BrushPickerDropDown()
+        {
+            DefaultStyleKey = typeof(BrushPickerDropDown);
+        }
+
         /// <summary>
         /// Gets or sets the selected brush.
         /// </summary>

@@ -17,6 +17,12 @@ namespace ZendeTia
             InitializeComponent();
         }
 
+        public ImageAsset(string url, string file) : this()
+        {
+            ImageUrl = url;
+            ImageFile = file;
+        }
+
         public string ImageUrl
         {
             get;

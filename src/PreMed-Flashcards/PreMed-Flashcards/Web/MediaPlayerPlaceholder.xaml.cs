@@ -11,6 +11,11 @@ namespace ZendeTia
 {
     public partial class MediaPlayerPlaceholder : UserControl
     {
+        public MediaPlayerPlaceholder()
+        {
+            InitializeComponent();
+        }
+
         public Uri Source
         {
             get;

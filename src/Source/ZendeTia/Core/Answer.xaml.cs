@@ -13,6 +13,12 @@ namespace ZendeTia
       InitializeComponent();
     }
 
+    public Answer(bool playMode) : this()
+    {
+      StandardButtons.Visibility = playMode ? Visibility.Visible : Visibility.Collapsed;
+      SpacedButtons.Visibility = playMode ? Visibility.Collapsed : Visibility.Visible;
+    }
+
     // Executes when the user clicks Wrong.
     //missed card
     private void WrongButton_Click(object sender, RoutedEventArgs e)

@@ -16,6 +16,7 @@ namespace ZendeTia
         public SymbolsControl()
         {
             InitializeComponent();
+            ListBox.ItemsSource = new[] { "alpha", "beta", "gamma", "delta", "lambda", "mu", "pi", "sigma", "omega", "deg", "plusmn", "times", "divide", "ne", "le", "ge", "infin", "radic", "sum", "rarr", "larr", "harr" };
         }
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)

@@ -19,6 +19,12 @@ namespace ZendeTia
         private ObservableCollection<Card> _writableCards;
         private CardGroup _cardGroup;
 
+        public CardSet(XElement element, CardGroup cardGroup) : base(element)
+        {
+            CardGroup = cardGroup;
+            PropertyChanged += CardSet_PropertyChanged;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CardSet_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
