@@ -10,7 +10,7 @@
 //   drop <target> <path>...    drop files                      drag <from> <to>
 //   wait <ms>                  let timers and background work run
 //   close                      close the main window
-// A target is an element's x:Name, or text:<shown text>.
+// A target is an element's x:Name, or text:<shown text> (with spaces only where it is the last argument).
 using System;
 using System.IO;
 using System.Linq;
@@ -80,13 +80,14 @@ static class Program
     {
         var parts = line.Split(' ', 3);
         string Arg(int i) => parts.Length > i ? parts[i] : throw new InvalidOperationException("Missing argument in: " + line);
+        string Rest() => line.Substring(parts[0].Length).Trim();
         switch (parts[0])
         {
             case "dump": Console.Write(Host.Dump()); break;
             case "messages": Host.Messages.ForEach(m => Console.WriteLine("[message] " + m)); break;
-            case "click": Input.Click(Target(Arg(1))); break;
-            case "rightclick": Input.RightClick(Target(Arg(1))); break;
-            case "doubleclick": Input.DoubleClick(Target(Arg(1))); break;
+            case "click": Input.Click(Target(Rest())); break;
+            case "rightclick": Input.RightClick(Target(Rest())); break;
+            case "doubleclick": Input.DoubleClick(Target(Rest())); break;
             case "type": Input.Type((Control)Target(Arg(1)), Arg(2)); break;
             case "key":
                 var keyParts = Arg(2).Split(' ');

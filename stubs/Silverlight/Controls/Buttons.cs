@@ -199,7 +199,9 @@ namespace System.Windows.Controls
         public void SetSource(Stream stream)
         {
             source = null;
-            Open(() => { var ms = new MemoryStream(); stream.CopyTo(ms); return ms.ToArray(); });
+            var ms = new MemoryStream();
+            stream.CopyTo(ms);
+            Open(ms.ToArray);
         }
 
         void Open(Func<byte[]> read)

@@ -54,7 +54,7 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(TextBlock), null);
         public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(TextBlock), new PropertyMetadata(TextWrapping.NoWrap));
 
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value ?? ""); }
+        public string Text { get => (string)GetValue(TextProperty) ?? ""; set => SetValue(TextProperty, value ?? ""); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public FontFamily FontFamily { get => (FontFamily)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public FontWeight FontWeight { get => (FontWeight)GetValue(FontWeightProperty); set => SetValue(FontWeightProperty, value); }
@@ -78,7 +78,7 @@ namespace System.Windows.Controls
 
         int selectionStart, selectionLength;
 
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value ?? ""); }
+        public string Text { get => (string)GetValue(TextProperty) ?? ""; set => SetValue(TextProperty, value ?? ""); }
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public TextWrapping TextWrapping { get => (TextWrapping)GetValue(TextWrappingProperty); set => SetValue(TextWrappingProperty, value); }
         public bool AcceptsReturn { get; set; }
@@ -130,7 +130,7 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(AutoCompleteBox),
             new PropertyMetadata("", (d, e) => ((AutoCompleteBox)d).OnTextChanged()));
 
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value ?? ""); }
+        public string Text { get => (string)GetValue(TextProperty) ?? ""; set => SetValue(TextProperty, value ?? ""); }
         public System.Collections.IEnumerable ItemsSource { get; set; }
         public object SelectedItem { get; set; }
         public bool IsDropDownOpen { get; set; }

@@ -111,12 +111,16 @@ namespace StandIn
         public static T Find<T>(string name) where T : FrameworkElement =>
             All().OfType<T>().FirstOrDefault(e => e.Name == name);
 
+        /// <summary>Whether the element is on screen: in the live tree, visible, and not in a closed drop-down or a collapsed tree item.</summary>
         public static bool IsVisible(UIElement e)
         {
             for (var x = e; x != null; x = x.parent)
-                if (x.Visibility != Visibility.Visible) return false;
+                if (x.Visibility != Visibility.Visible || Hidden(x)) return false;
             return e.IsLive;
         }
+
+        static bool Hidden(UIElement itemsHost) => itemsHost is ItemsHostPanel h &&
+            (h.Owner is ComboBox c && !c.IsDropDownOpen || h.Owner is TreeViewItem t && !t.IsExpanded);
 
         /// <summary>The visible tree as indented text: type, x:Name, and the text or content shown.</summary>
         public static string Dump()
@@ -128,7 +132,7 @@ namespace StandIn
 
         static void Dump(UIElement e, int depth, StringBuilder sb)
         {
-            if (e.Visibility != Visibility.Visible) return;
+            if (e.Visibility != Visibility.Visible || Hidden(e)) return;
             sb.Append(' ', depth * 2).Append(e.GetType().Name);
             if (e is FrameworkElement fe && !string.IsNullOrEmpty(fe.Name)) sb.Append(" #").Append(fe.Name);
             var text = TextOf(e);
@@ -148,6 +152,7 @@ namespace StandIn
             RichTextBox r => r.PlainText,
             ChildWindow w => w.Title as string,
             ContentControl c when c.Content is string || c.Content is ValueType => Convert.ToString(c.Content),
+            ComboBox c => Convert.ToString(c.SelectedItem is ContentControl i ? i.Content : c.SelectedItem),
             ProgressBar p => p.Value + "/" + p.Maximum,
             _ => null,
         };

@@ -33,6 +33,13 @@ namespace StandIn
         public static void PickFile(string path) => files.Enqueue(path);
         internal static string NextFile() => files.Count > 0 ? files.Dequeue() : null;
 
+        /// <summary>Runs an action of the user: an exception from the program's handlers goes to Application.UnhandledException.</summary>
+        static void Act(Action action)
+        {
+            System.Windows.Threading.Dispatcher.Run(action);
+            Host.DoEvents();
+        }
+
         static void Check(UIElement e)
         {
             if (!Host.IsVisible(e)) throw new InvalidOperationException(e.GetType().Name + " " + (e as FrameworkElement)?.Name + " is not on screen.");
@@ -47,7 +54,7 @@ namespace StandIn
             try
             {
                 var p = e.RootOffset();
-                if (e is Control focusable && focusable.IsTabStop) focusable.Focus();
+                Act(() => { if (e is Control focusable && focusable.IsTabStop) focusable.Focus(); });
                 MouseDown(e, p);
                 MouseUp(p);
             }
@@ -61,47 +68,45 @@ namespace StandIn
         {
             Check(e);
             var p = e.RootOffset();
-            e.RaiseEvent(UIElement.MouseRightButtonDownEvent, new MouseButtonEventArgs(p));
-            e.RaiseEvent(UIElement.MouseRightButtonUpEvent, new MouseButtonEventArgs(p));
-            Host.DoEvents();
+            Act(() => e.RaiseEvent(UIElement.MouseRightButtonDownEvent, new MouseButtonEventArgs(p)));
+            Act(() => e.RaiseEvent(UIElement.MouseRightButtonUpEvent, new MouseButtonEventArgs(p)));
         }
 
         public static void MouseDown(UIElement e, Point rootPoint)
         {
             Check(e);
             pressed = e;
-            e.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(rootPoint));
-            Host.DoEvents();
+            Act(() => e.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(rootPoint)));
         }
 
         public static void MouseMove(Point rootPoint)
         {
             var target = UIElement.Captured ?? pressed;
-            target?.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(rootPoint));
-            Host.DoEvents();
+            Act(() => target?.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(rootPoint)));
         }
 
         public static void MouseUp(Point rootPoint)
         {
             var target = UIElement.Captured ?? pressed;
-            target?.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(rootPoint));
             pressed = null;
-            Host.DoEvents();
+            Act(() => target?.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(rootPoint)));
         }
 
-        /// <summary>Typing: the text goes where the caret is (a text box's end, a rich text box's selection).</summary>
+        /// <summary>Typing: the text replaces the selection (a text box's, a rich text box's) and the caret goes after it.</summary>
         public static void Type(Control e, string text)
         {
             Check(e);
-            e.Focus();
-            switch (e)
+            Act(() =>
             {
-                case TextBox t: t.Text = t.Text.Insert(Math.Min(t.SelectionStart, t.Text.Length), text); t.SelectionStart += text.Length; break;
-                case AutoCompleteBox a: a.Text = (a.Text ?? "") + text; break;
-                case RichTextBox r: r.Selection.Text = text; break;
-                default: throw new InvalidOperationException("Cannot type into " + e.GetType().Name);
-            }
-            Host.DoEvents();
+                e.Focus();
+                switch (e)
+                {
+                    case TextBox t when !t.IsReadOnly: t.SelectedText = text; break;
+                    case AutoCompleteBox a: a.Text += text; break;
+                    case RichTextBox r when !r.IsReadOnly: r.Selection.Text = text; break;
+                    default: throw new InvalidOperationException("Cannot type into " + e.GetType().Name);
+                }
+            });
         }
 
         /// <summary>A key pressed and released on the element (or the focused element).</summary>
@@ -112,13 +117,14 @@ namespace StandIn
             Keyboard.Modifiers = modifiers;
             try
             {
-                e.RaiseEvent(UIElement.KeyDownEvent, new KeyEventArgs(key));
-                Host.DoEvents();
-                e.RaiseEvent(UIElement.KeyUpEvent, new KeyEventArgs(key));
+                Act(() => e.RaiseEvent(UIElement.KeyDownEvent, new KeyEventArgs(key)));
+                Act(() => e.RaiseEvent(UIElement.KeyUpEvent, new KeyEventArgs(key)));
             }
             finally { Keyboard.Modifiers = ModifierKeys.None; }
-            Host.DoEvents();
         }
+
+        /// <summary>The close button of a child window.</summary>
+        public static void CloseWindow(ChildWindow window) => Act(window.Close);
 
         /// <summary>Files dropped from the desktop onto the element.</summary>
         public static void DropFiles(UIElement e, params string[] paths)
@@ -129,8 +135,7 @@ namespace StandIn
             if (!allowed) throw new InvalidOperationException("The element does not accept drops.");
             var data = new DataObject();
             data.SetData(DataFormats.FileDrop, paths.Select(p => new FileInfo(p)).ToArray());
-            e.RaiseEvent(UIElement.DropEvent, new DragEventArgs(data, e.RootOffset()));
-            Host.DoEvents();
+            Act(() => e.RaiseEvent(UIElement.DropEvent, new DragEventArgs(data, e.RootOffset())));
         }
 
         static UIElement VisualTreeHelperParent(UIElement e) => e.parent;
@@ -143,9 +148,8 @@ namespace StandIn
             var manager = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Telerik.Windows.Controls.DragDrop.RadDragAndDropManager")).FirstOrDefault(t => t != null)
                 ?? throw new InvalidOperationException("No drag and drop manager is loaded.");
             var p = to.RootOffset();
-            manager.GetMethod("PerformDrag", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
-                .Invoke(null, new object[] { from, to, new Point(p.X + dropPointOffset.X, p.Y + dropPointOffset.Y) });
-            Host.DoEvents();
+            var perform = manager.GetMethod("PerformDrag", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+            Act(() => perform.Invoke(null, new object[] { from, to, new Point(p.X + dropPointOffset.X, p.Y + dropPointOffset.Y) }));
         }
     }
 }

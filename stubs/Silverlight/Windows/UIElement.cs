@@ -173,8 +173,8 @@ namespace System.Windows
         {
             IsLive = true;
             (this as Control)?.ApplyTemplate();
-            foreach (var c in VisualChildren.ToList()) if (!c.IsLive) c.EnterLive();
             if (this is FrameworkElement fe) Dispatcher.BeginInvoke(() => { if (IsLive) fe.RaiseLoaded(); });
+            foreach (var c in VisualChildren.ToList()) if (!c.IsLive) c.EnterLive();
         }
 
         internal void LeaveLive()
