@@ -9,7 +9,7 @@
 //   answer OK|Cancel           the next message box's answer   file <path>     the next file picked in a dialog
 //   drop <target> <path>...    drop files                      drag <from> <to>
 //   wait <ms>                  let timers and background work run
-//   close                      close the main window
+//   close                      close the main window        closewindow     the close button of the top child window
 // A target is an element's x:Name, or text:<shown text> (with spaces only where it is the last argument).
 using System;
 using System.IO;
@@ -72,7 +72,7 @@ static class Program
     {
         TextBlock t => t.Text,
         TextBox t => t.Text,
-        ContentControl c => c.Content as string,
+        ContentControl c => c.Content is ValueType ? Convert.ToString(c.Content) : c.Content as string,
         _ => null,
     };
 
@@ -100,6 +100,7 @@ static class Program
             case "drag": Input.Drag(Target(Arg(1)), Target(Arg(2))); break;
             case "wait": Host.Wait(int.Parse(Arg(1))); break;
             case "close": Application.Current.MainWindow.Close(); Host.DoEvents(); break;
+            case "closewindow": Input.CloseWindow(Host.OpenWindows.Last()); break;
             default: throw new InvalidOperationException("Unknown command " + parts[0]);
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for Silverlight's buttons, range controls, images, media and small services (System.Windows.Controls):
-// a click raises Click and runs the Command; images and media raise their opened/failed events without drawing.
+// a click raises Click and runs the Command; a slider moves by the keyboard; images and media raise their opened/failed
+// events without drawing.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -130,7 +131,7 @@ namespace System.Windows.Controls
         internal override void OnChecked(RoutedEventArgs args)
         {
             var root = (UIElement)this;
-            while (root.parent != null) root = root.parent;
+            while (root.parent != null && !(root.parent is Popup)) root = root.parent;
             foreach (var other in StandIn.Host.Descendants(root).OfType<RadioButton>())
                 if (other != this && (GroupName != null ? other.GroupName == GroupName : other.GroupName == null && other.parent == parent))
                     other.IsChecked = false;
@@ -148,6 +149,22 @@ namespace System.Windows.Controls
     {
         public Slider() { Maximum = 10; }
         public Orientation Orientation { get; set; } = Orientation.Horizontal;
+
+        /// <summary>The keyboard moves the thumb: arrows by SmallChange, Page Up/Down by LargeChange, Home/End to the ends.</summary>
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            switch (e.Key)
+            {
+                case Key.Right: case Key.Up: Value += SmallChange; break;
+                case Key.Left: case Key.Down: Value -= SmallChange; break;
+                case Key.PageUp: Value += LargeChange; break;
+                case Key.PageDown: Value -= LargeChange; break;
+                case Key.Home: Value = Minimum; break;
+                case Key.End: Value = Maximum; break;
+                default: return;
+            }
+            e.Handled = true;
+        }
     }
 
     public sealed class Image : FrameworkElement

@@ -82,7 +82,10 @@ namespace System.Windows.Data
 
         internal void Detach() => Unwatch();
 
-        void OnSourceChanged(object sender, PropertyChangedEventArgs e) => Dispatcher.InvokeOrQueue(Refresh);
+        void OnSourceChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e.PropertyName) || Array.IndexOf(Binding.Path.Path.Split('.'), e.PropertyName) >= 0) Dispatcher.InvokeOrQueue(Refresh);
+        }
         void OnSourceDependencyPropertyChanged(DependencyProperty dp) => Refresh();
 
         static Threading.Dispatcher Dispatcher => Threading.Dispatcher.Current;

@@ -198,6 +198,8 @@ namespace System.Windows
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
+            if (e.Property == FrameworkElement.DataContextProperty && bindings != null)
+                foreach (var own in bindings.Where(b => b.Key != e.Property).Select(b => b.Value).ToList()) own.Refresh();
             if (e.Property == FrameworkElement.DataContextProperty)
                 foreach (var c in VisualChildren.ToList())
                     if (!c.HasLocalValue(FrameworkElement.DataContextProperty) || c.GetBindingExpressionCore(FrameworkElement.DataContextProperty) != null) c.OnInheritedContextChanged();
