@@ -9,7 +9,7 @@
 //   answer OK|Cancel           the next message box's answer   file <path>     the next file picked in a dialog
 //   drop <target> <path>...    drop files                      drag <from> <to>
 //   wait <ms>                  let timers and background work run
-//   close                      close the main window        closewindow     the close button of the top child window
+//   close                      close the main window           closewindow     the close button of the top child window
 // A target is an element's x:Name, or text:<shown text> (with spaces only where it is the last argument).
 using System;
 using System.IO;
