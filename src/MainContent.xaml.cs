@@ -813,7 +813,7 @@ namespace ZendeTia
                 FrameworkElement adornerLine = (VisualTreeHelper.GetChild(listBox, 0) as FrameworkElement)
                     .FindName("ReorderAdornerLine") as FrameworkElement;
 
-                FrameworkElement itemsPresenter = ControlExtensions.GetTemplateChild<FrameworkElement>(listBox, "ReorderAdornerLine");
+                FrameworkElement itemsPresenter = ControlExtensions.GetTemplateChild<FrameworkElement>(listBox, "ItemsPresenter");
                 Panel itemsPanel = VisualTreeHelper.GetChild(itemsPresenter, 0) as Panel;
                 if (itemsPanel != null)
                 {

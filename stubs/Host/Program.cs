@@ -10,7 +10,8 @@
 //   drop <target> <path>...    drop files                      drag <from> <to>
 //   wait <ms>                  let timers and background work run
 //   close                      close the main window
-// A target is an element's x:Name, or text:<shown text> (with spaces only where it is the last argument).
+// A target is an element's x:Name, or text:<shown text> (with spaces only where it is the last argument), looked for
+// in the topmost window (popup) first.
 using System;
 using System.IO;
 using System.Linq;
@@ -61,7 +62,7 @@ static class Program
     static UIElement Target(string target)
     {
         if (target == "-") return FocusManager.GetFocusedElement() as UIElement;
-        var onScreen = Host.All().Where(Host.IsVisible).ToList();
+        var onScreen = Host.Roots.Reverse().SelectMany(Host.Descendants).Where(Host.IsVisible).ToList(); // topmost window first
         var found = target.StartsWith("text:")
             ? onScreen.FirstOrDefault(e => Shown(e) == target.Substring(5))
             : onScreen.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == target);

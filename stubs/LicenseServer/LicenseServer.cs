@@ -1,6 +1,6 @@
 // Stand-in for ZendeTia's licence server (activation.example): a small HTTP listener on loopback that answers every
-// licence request with a refusal. The program reaches it through the standard HTTP proxy setting
-// (http_proxy=http://127.0.0.1:<port>), its licence address unchanged.
+// licence request with a refusal (a status other than the accepted "00 ", then the error). The program reaches it
+// through the standard HTTP proxy setting (http_proxy=http://127.0.0.1:<port>), its licence address unchanged.
 using System;
 using System.IO;
 using System.Net;
@@ -10,7 +10,7 @@ using System.Threading;
 
 public static class LicenseServer
 {
-    const string Refusal = "ERROR: the licence key is not registered.";
+    const string Refusal = "01 ERROR: the licence key is not registered.";
 
     /// <summary>Listens on 127.0.0.1 (port 0: any free port) and returns the port.</summary>
     public static int Start(int port)
