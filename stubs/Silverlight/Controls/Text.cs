@@ -183,6 +183,10 @@ namespace System.Windows.Controls
             if (e.Key == Key.A && (Keyboard.Modifiers & ModifierKeys.Control) != 0) { SelectAll(); e.Handled = true; }
         }
 
+        // Clicks place the caret: the box handles them, as Silverlight's text boxes do.
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e) => e.Handled = true;
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e) => e.Handled = true;
+
         /// <summary>The value a run shows for a text property: its own, its paragraph's, then this box's.</summary>
         internal object Effective(Run run, Paragraph p, DependencyProperty dp)
         {
