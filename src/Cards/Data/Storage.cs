@@ -640,10 +640,14 @@ namespace ZendeTia
             return string.Join("\n", paragraphs.Select(p => string.Concat(p.Elements().Where(r => r.Name.LocalName == "Run").Select(r => (string)r.Attribute("Text")))));
         }
 
+        // The place is taken from the box only for an asset that has none yet (Format cards sets its own first).
         public static void SaveTextAsset(XElement element, RichTextBox richTextBox)
         {
             element.Value = richTextBox.Xaml;
-            KeepPlace(element, richTextBox);
+            if (element.Attribute(h.av.arf(8084)) == null)
+            {
+                KeepPlace(element, richTextBox);
+            }
         }
 
         public static FrameworkElement CreateTextAsset(XElement element)

@@ -1,11 +1,13 @@
 // The stand-in host: does the Silverlight plug-in's part for a headless run. It starts an Application as the
 // plug-in would (out of browser with elevated trust by default), pumps the dispatcher, answers the update
-// check, keeps the messages and unhandled exceptions, and prints the visible tree as indented text.
+// check, keeps the messages and unhandled exceptions, and prints the visible tree as indented text. Web requests
+// (.NET's own WebClient and HttpWebRequest) read the response whole before handing its stream over, as in Silverlight.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading;
 using System.Windows;
@@ -53,6 +55,8 @@ namespace StandIn
             FocusManager.Focused = null;
             Input.Reset();
             IsolatedStorageSettings.Reload();
+            WebRequest.RegisterPrefix("http://", BufferedWebRequests.Instance);
+            WebRequest.RegisterPrefix("https://", BufferedWebRequests.Instance);
             var app = create();
             try { app.RaiseStartup(); }
             catch (Exception e) { if (!Application.ReportUnhandled(e)) throw; }
@@ -156,5 +160,18 @@ namespace StandIn
             ProgressBar p => p.Value + "/" + p.Maximum,
             _ => null,
         };
+    }
+
+    /// <summary>Silverlight's AllowReadStreamBuffering default: the response stream is the whole body, with its Length.</summary>
+    sealed class BufferedWebRequests : IWebRequestCreate
+    {
+        internal static readonly BufferedWebRequests Instance = new BufferedWebRequests();
+
+        public WebRequest Create(Uri uri)
+        {
+            var request = (HttpWebRequest)WebRequest.CreateDefault(uri);
+            request.AllowReadStreamBuffering = true;
+            return request;
+        }
     }
 }
