@@ -8,9 +8,11 @@
 //   type <target> <text>       type text                       key <target|-> <Key> [Ctrl|Shift|Alt]
 //   answer OK|Cancel           the next message box's answer   file <path>     the next file picked in a dialog
 //   drop <target> <path>...    drop files                      drag <from> <to>
+//   down <target> <x,y>        left button down at a point     move <x,y>, up <x,y>   the mouse moved, button up
 //   wait <ms>                  let timers and background work run
 //   close                      close the main window
-// A target is an element's x:Name, or text:<shown text> (with spaces only where it is the last argument).
+// A target is an element's x:Name, text:<shown text> (with spaces only where it is the last argument), or
+// type:<type name> (the last such element on screen).
 using System;
 using System.IO;
 using System.Linq;
@@ -64,6 +66,7 @@ static class Program
         var onScreen = Host.All().Where(Host.IsVisible).ToList();
         var found = target.StartsWith("text:")
             ? onScreen.FirstOrDefault(e => Shown(e) == target.Substring(5))
+            : target.StartsWith("type:") ? onScreen.LastOrDefault(e => e.GetType().Name == target.Substring(5))
             : onScreen.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == target);
         return found ?? throw new InvalidOperationException("Nothing on screen is " + target);
     }
@@ -72,9 +75,12 @@ static class Program
     {
         TextBlock t => t.Text,
         TextBox t => t.Text,
-        ContentControl c => c.Content as string,
+        ContentControl c => c.Content is string || c.Content is ValueType ? Convert.ToString(c.Content, System.Globalization.CultureInfo.InvariantCulture) : null,
         _ => null,
     };
+
+    static Point At(string xy) => new Point(double.Parse(xy.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture),
+        double.Parse(xy.Split(',')[1], System.Globalization.CultureInfo.InvariantCulture));
 
     static void Run(string line)
     {
@@ -98,6 +104,9 @@ static class Program
             case "file": Input.PickFile(Path.GetFullPath(line.Substring(5).Trim())); break;
             case "drop": Input.DropFiles(Target(Arg(1)), Arg(2).Split(' ').Select(Path.GetFullPath).ToArray()); break;
             case "drag": Input.Drag(Target(Arg(1)), Target(Arg(2))); break;
+            case "down": Input.MouseDown(Target(Arg(1)), At(Arg(2))); break;
+            case "move": Input.MouseMove(At(Arg(1))); break;
+            case "up": Input.MouseUp(At(Arg(1))); break;
             case "wait": Host.Wait(int.Parse(Arg(1))); break;
             case "close": Application.Current.MainWindow.Close(); Host.DoEvents(); break;
             default: throw new InvalidOperationException("Unknown command " + parts[0]);

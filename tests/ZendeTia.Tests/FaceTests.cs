@@ -33,9 +33,9 @@ namespace ZendeTia.Tests
         internal static void OpenSet() => Input.Click(Host.Descendants(Host.All().Where(Host.IsVisible).OfType<TreeViewItem>().Last()).OfType<Grid>().First());
 
         /// <summary>A fresh start with a group holding a set, the set opened and one card added to it.</summary>
-        internal static App StartWithCard()
+        internal static App StartWithCard(HostOptions options = null)
         {
-            var app = AppSession.StartFresh();
+            var app = AppSession.StartFresh(options);
             Input.Click(Named<Button>("BtnNew"));
             Input.Click(Shown<Button>("New Card Group"));
             Input.Click(Named<Button>("BtnNew"));
@@ -75,7 +75,7 @@ namespace ZendeTia.Tests
 
         static byte[] BigEndian(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
 
-        static RichTextBox InsertTextBox(string text)
+        internal static RichTextBox InsertTextBox(string text)
         {
             Input.Click(Named<Button>("BtnInsertTextBox"));
             var box = Host.All().OfType<RichTextBox>().Last();

@@ -160,5 +160,29 @@ namespace ZendeTia.Tests
                 r => Assert.Equal(("Verdana", "32"), ((string)r.Attribute("FontFamily"), (string)r.Attribute("FontSize")))));
             Assert.Equal(new[] { (190.0, 10.0), (20.0, 10.0) }, texts.Select(t => (Math.Round((double)t.Attribute("X") * 400, 6), Math.Round((double)t.Attribute("Y") * 307.87, 6))));
         }
+
+        [Theory]
+        [InlineData(816, 1056, typeof(Print6), 1)]
+        [InlineData(1056, 816, typeof(Print4), 2)]
+        public void PrintPutsEachCardsFrontBesideItsBackOnAsManyPagesAsNeeded(double width, double height, Type page, int pages)
+        {
+            FaceTests.StartWithCard(new HostOptions { PrintableArea = new Size(width, height) });
+            Input.Click(FaceTests.Named<Border>("CardFrontPane"));
+            FaceTests.InsertTextBox("Capital of France?");
+            Input.Click(FaceTests.Named<Border>("CardBackFacePane"));
+            FaceTests.InsertTextBox("Paris");
+            for (int i = 0; i < 4; i++) Input.Click(FaceTests.Named<Button>("BtnAddCard"));
+            Input.Click(FaceTests.Named<Button>("BtnSave"));
+            Input.Click(FaceTests.Named<Button>("btnPrint"));
+
+            Assert.Equal(pages, Host.PrintedPages.Count);
+            Assert.All(Host.PrintedPages, p => Assert.IsType(page, p));
+            Assert.Empty(Host.OpenWindows);
+            string Face(string slot) => ((Canvas)((Viewbox)((ContentControl)((FrameworkElement)Host.PrintedPages[0]).FindName(slot)).Content).Child)
+                .Children.OfType<RichTextBox>().Single().Xaml;
+            Assert.Contains("Capital of France?", Face("card1front"));
+            Assert.Contains("Paris", Face("card1back"));
+            Assert.Equal(5, Host.PrintedPages.Sum(p => Enumerable.Range(1, 6).Count(i => (((FrameworkElement)p).FindName("card" + i + "back") as ContentControl)?.Content != null)));
+        }
     }
 }
