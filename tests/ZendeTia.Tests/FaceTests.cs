@@ -175,6 +175,33 @@ namespace ZendeTia.Tests
         }
 
         [Fact]
+        public void AVideoServiceAddressShowsAPlaceholderThatOpensThePlayer()
+        {
+            using var server = new ImageServer(); // the web proxy: nothing leaves this machine
+            server.Files["http://www.youtube.com/v/abc&ap=%2526fmt%3D22&hl=en_U"] = Png(120, 90);
+            var proxy = System.Net.Http.HttpClient.DefaultProxy;
+            System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(server.Url(""));
+            try
+            {
+                StartWithCard();
+                Input.Click(Named<Border>("CardFrontPane"));
+                Input.Click(Named<Button>("BtnInsertMedia"));
+                Input.Click(Shown<Button>("Insert media from URL (advanced) ..."));
+                Input.Type(Named<TextBox>("TxtBox"), "http://www.youtube.com/watch?v=abc");
+                Input.Click(Named<Button>("OKButton"));
+                var placeholder = Assert.IsType<MediaPlayerPlaceholder>(Host.All().OfType<MediaPlayer>().Single().Content);
+                var thumbnail = (System.Windows.Media.Imaging.BitmapImage)((Image)placeholder.FindName("Thumbnail")).Source;
+                Assert.True(Host.WaitUntil(() => thumbnail.PixelWidth == 120));
+                Input.Click(Named<Button>("BtnPlay"));
+                placeholder = Host.All().OfType<MediaPlayerPlaceholder>().Last();
+                Input.Click((FrameworkElement)placeholder.FindName("PlayIcon"));
+                var player = Host.Descendants(Host.OpenWindows.Single()).OfType<WebBrowser>().Single();
+                Assert.Contains("youtube.com/embed/abc", player.Html);
+            }
+            finally { System.Net.Http.HttpClient.DefaultProxy = proxy; }
+        }
+
+        [Fact]
         public void AnImageThatFailsShowsItsAddress()
         {
             using var server = new ImageServer();

@@ -101,7 +101,7 @@ namespace ZendeTia.Tests
             Input.Click(FaceTests.Named<Button>("btnLoadLinkedImages"));
             Finish(AppSession.Window<LinkedImagesWindow>());
             var file = (string)Stored().Descendants("SideAsset").Single().Attribute("filepath");
-            Assert.True(DataFileExists(file));
+            using (var kept = Storage.OpenDataFileForReading(file)) Assert.Equal(png, new BinaryReader(kept).ReadBytes(png.Length + 1));
             server.Files.Clear();
             FaceTests.OpenSet();
             var image = Host.All().OfType<ImageAsset>().Single();
