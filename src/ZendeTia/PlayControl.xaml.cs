@@ -69,6 +69,7 @@ namespace ZendeTia
             cbPlaySelection.SelectedIndex = 0;
             cbPlaySelection.SelectionChanged += cbPlaySelection_SelectionChanged;
             TxtAdvanceDelay.SetBinding(TextBox.TextProperty, new Binding("AdvanceDelay") { Source = Settings.Instance, Mode = BindingMode.TwoWay });
+            Settings.Instance.PropertyChanged += (s, e) => { if (progressBarTimer != null) progressBarTimer.Interval = TimeSpan.FromMilliseconds(Settings.Instance.AdvanceDelay * 10); };
             Settings.Instance.PropertyChanged += Settings_PropertyChanged;
             KeyUp += UserControl_KeyUp;
             spNormalViewSelection.Visibility = spNormalButtons.Visibility = Settings.Instance.PlayMode ? Visibility.Visible : Visibility.Collapsed;
