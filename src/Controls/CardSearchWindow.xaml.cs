@@ -67,6 +67,7 @@ namespace ZendeTia
 
             SearchText.SelectAll();
             _Results.Clear();
+            Results.ItemsSource = null;
             Results.SelectedItem = null;
             ResultCount.Text = _Results.Count.ToString();
 

@@ -13,7 +13,11 @@ namespace ZendeTia.Tests
     public class PlayTests : AppTest
     {
         /// <summary>A fresh machine with one group holding a set of cards q1/a1, q2/a2, ... (imported), the set opened.</summary>
-        internal static CardSet OpenSetOfCards(int count, bool normalMode = true)
+        internal static CardSet OpenSetOfCards(int count, bool normalMode = true) =>
+            OpenSet(normalMode, Enumerable.Range(1, count).SelectMany(i => new[] { "--q" + i, "a a" + i }).ToArray());
+
+        /// <summary>The same with the lines of the imported file given.</summary>
+        internal static CardSet OpenSet(bool normalMode, params string[] lines)
         {
             AppSession.StartFresh();
             Input.Click(AppSession.Find<Button>("BtnNew"));
@@ -21,7 +25,7 @@ namespace ZendeTia.Tests
             Input.Click(AppSession.Find<Button>("BtnNew"));
             Input.Click(Shown<Button>("New Card Set"));
             var file = Path.Combine(AppSession.Documents, "cards.txt");
-            File.WriteAllLines(file, Enumerable.Range(1, count).SelectMany(i => new[] { "--q" + i, "a a" + i }));
+            File.WriteAllLines(file, lines);
             Input.PickFile(file);
             Input.Click(AppSession.Find<Button>("BtnImport"));
             AppSession.Restart();

@@ -130,7 +130,7 @@ namespace System.Windows.Controls
         internal override void OnChecked(RoutedEventArgs args)
         {
             var root = (UIElement)this;
-            while (root.parent != null) root = root.parent;
+            while (root.parent != null && !(root.parent is Popup)) root = root.parent;
             foreach (var other in StandIn.Host.Descendants(root).OfType<RadioButton>())
                 if (other != this && (GroupName != null ? other.GroupName == GroupName : other.GroupName == null && other.parent == parent))
                     other.IsChecked = false;
