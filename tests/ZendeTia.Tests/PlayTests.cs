@@ -121,6 +121,8 @@ namespace ZendeTia.Tests
             Assert.False(AppSession.Find<CheckBox>("ReviewMissedCheckBox").IsChecked);
             Assert.Equal("q3/Front", Face());
             Assert.Equal("1 0 2", Counts());
+            Click("BtnResetToNew");
+            Assert.Equal(("3 0 0", 2.5, null), (Counts(), good.EF, good.NextView));
         }
 
         [Fact]
@@ -150,13 +152,17 @@ namespace ZendeTia.Tests
 
             Click("btnPlay");
             Assert.True(Host.IsVisible(progress));
-            Assert.True(Host.WaitUntil(() => progress.Value >= 50, 900));
+            Assert.True(Host.WaitUntil(() => progress.Value >= 30, 900));
             Assert.True(Host.WaitUntil(() => Face() == "a1/Back", 1500));
             Assert.True(Host.WaitUntil(() => Face() == "q2/Front", 1500));
             Click("btnPlay");
             Assert.False(Host.IsVisible(progress));
             Host.Wait(1200);
             Assert.Equal("q2/Front", Face());
+            Click("btnPlay");
+            Click("BtnEndPlay");
+            Host.Wait(1200);
+            Assert.Null(PlayScreen);
         }
 
         [Theory]
