@@ -62,7 +62,7 @@ static class Program
 
     static UIElement Target(string target)
     {
-        if (target == "-") return FocusManager.GetFocusedElement() as UIElement;
+        if (target == "-") return FocusManager.GetFocusedElement() as UIElement ?? throw new InvalidOperationException("Nothing has the focus");
         var onScreen = Host.Roots.Reverse().SelectMany(Host.Descendants).Where(Host.IsVisible).ToList(); // topmost window first
         var found = target.StartsWith("text:")
             ? onScreen.FirstOrDefault(e => Shown(e) == target.Substring(5))

@@ -155,12 +155,7 @@ namespace System.Windows.Browser
         public static string UrlDecode(string url) => Net.WebUtility.UrlDecode(url);
     }
 
-    public class ScriptObject
-    {
-        public object Invoke(string name, params object[] args) => throw new InvalidOperationException("There is no page script here.");
-    }
-
-    public sealed class HtmlWindow : ScriptObject
+    public sealed class HtmlWindow
     {
         /// <summary>Out of browser there is no page to run script in.</summary>
         public object Eval(string code) => throw new InvalidOperationException("The HTML bridge is not available out of browser.");

@@ -22,7 +22,6 @@ namespace System.Windows.Controls.Primitives
 
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public ClickMode ClickMode { get; set; }
         public bool IsPressed { get; private set; }
         public event RoutedEventHandler Click;
 

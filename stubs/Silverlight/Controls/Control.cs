@@ -15,7 +15,6 @@ namespace System.Windows.Controls
 {
     public enum Orientation { Vertical = 0, Horizontal = 1 }
     public enum ScrollBarVisibility { Disabled = 0, Auto = 1, Hidden = 2, Visible = 3 }
-    public enum ClickMode { Release, Press, Hover }
 
     public delegate void DependencyPropertyChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e);
 
@@ -294,8 +293,6 @@ namespace System.Windows.Controls
         public Orientation Orientation { get => (Orientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
     }
 
-    public class VirtualizingStackPanel : StackPanel { }
-
     public class Canvas : Panel
     {
         public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
@@ -341,12 +338,9 @@ namespace System.Windows.Controls
 
         public UIElement Child { get => scaler.Child; set => scaler.Child = value; }
         public Stretch Stretch { get; set; } = Stretch.Uniform;
-        public StretchDirection StretchDirection { get; set; }
 
         internal override IEnumerable<UIElement> VisualChildren => new[] { scaler };
     }
-
-    public enum StretchDirection { UpOnly, DownOnly, Both }
 
     public class ScrollViewer : ContentControl
     {

@@ -50,7 +50,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl),
             new PropertyMetadata(null, (d, e) => ((ItemsControl)d).Regenerate(true)));
         public static readonly DependencyProperty ItemContainerStyleProperty = DependencyProperty.Register("ItemContainerStyle", typeof(Style), typeof(ItemsControl), null);
-        public static readonly DependencyProperty ItemsPanelProperty = DependencyProperty.Register("ItemsPanel", typeof(ItemsPanelTemplate), typeof(ItemsControl), null);
         public static readonly DependencyProperty DisplayMemberPathProperty = DependencyProperty.Register("DisplayMemberPath", typeof(string), typeof(ItemsControl), null);
 
         internal readonly List<(object item, DependencyObject container)> containers = new List<(object, DependencyObject)>();
@@ -70,7 +69,6 @@ namespace System.Windows.Controls
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public Style ItemContainerStyle { get => (Style)GetValue(ItemContainerStyleProperty); set => SetValue(ItemContainerStyleProperty, value); }
-        public ItemsPanelTemplate ItemsPanel { get => (ItemsPanelTemplate)GetValue(ItemsPanelProperty); set => SetValue(ItemsPanelProperty, value); }
         public string DisplayMemberPath { get => (string)GetValue(DisplayMemberPathProperty); set => SetValue(DisplayMemberPathProperty, value); }
 
         void ItemsSourceChanged(IEnumerable old, IEnumerable now)
@@ -499,8 +497,6 @@ namespace System.Windows.Controls
         public bool AutoGenerateColumns { get; set; } = true;
         public bool IsReadOnly { get; set; }
         public IList SelectedItems => selectedItems;
-        public DataGridSelectionMode SelectionMode { get; set; } = DataGridSelectionMode.Extended;
-        public event EventHandler<DataGridRowEventArgs> LoadingRow;
 
         public void ScrollIntoView(object item, DataGridColumn column) { }
 
@@ -515,15 +511,6 @@ namespace System.Windows.Controls
             foreach (var c in Columns) cells.Children.Add(c.CreateCell(item));
             row.Content = cells;
             row.SetValueCore(ListBoxItem.IsSelectedProperty, selection.Contains(item));
-            LoadingRow?.Invoke(this, new DataGridRowEventArgs(row));
         }
-    }
-
-    public enum DataGridSelectionMode { Extended, Single }
-
-    public class DataGridRowEventArgs : EventArgs
-    {
-        public DataGridRowEventArgs(DataGridRow row) { Row = row; }
-        public DataGridRow Row { get; }
     }
 }

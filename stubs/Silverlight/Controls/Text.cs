@@ -19,7 +19,6 @@ namespace System.Windows.Controls
     public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
     public class ContentChangedEventArgs : RoutedEventArgs { }
     public delegate void ContentChangedEventHandler(object sender, ContentChangedEventArgs e);
-    public enum TextTrimming { None, WordEllipsis }
 
     internal static class TextMetrics
     {
@@ -62,7 +61,6 @@ namespace System.Windows.Controls
         public Brush Foreground { get => (Brush)GetValue(ForegroundProperty); set => SetValue(ForegroundProperty, value); }
         public TextWrapping TextWrapping { get => (TextWrapping)GetValue(TextWrappingProperty); set => SetValue(TextWrappingProperty, value); }
         public TextAlignment TextAlignment { get; set; }
-        public TextTrimming TextTrimming { get; set; }
         public Thickness Padding { get; set; }
 
         internal override Size MeasureOverrideCore(Size available) =>
@@ -302,8 +300,6 @@ namespace System.Windows.Documents
     {
         public string Text { get; set; } = "";
     }
-
-    public sealed class LineBreak : Inline { }
 
     public class TextPointer
     {

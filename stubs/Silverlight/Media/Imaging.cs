@@ -199,10 +199,4 @@ namespace System.Windows.Media.Animation
         public double? To { get; set; }
         public double? By { get; set; }
     }
-
-    public class ColorAnimation : Timeline
-    {
-        public Color? From { get; set; }
-        public Color? To { get; set; }
-    }
 }

@@ -9,8 +9,6 @@ using System.Windows.Markup;
 namespace System.Windows.Media
 {
     public enum Stretch { None = 0, Fill = 1, Uniform = 2, UniformToFill = 3 }
-    public enum AlignmentX { Left, Center, Right }
-    public enum AlignmentY { Top, Center, Bottom }
 
     public struct Color
     {
@@ -99,16 +97,6 @@ namespace System.Windows.Media
         public Point EndPoint { get; set; } = new Point(1, 1);
     }
 
-    public abstract class TileBrush : Brush
-    {
-        public Stretch Stretch { get; set; } = Stretch.Fill;
-    }
-
-    public sealed class ImageBrush : TileBrush
-    {
-        public ImageSource ImageSource { get; set; }
-    }
-
     public class FontFamily
     {
         public FontFamily(string familyName) { Source = familyName; }
@@ -153,28 +141,6 @@ namespace System.Windows.Media
         public override GeneralTransform Inverse => new ScaleTransform { ScaleX = 1 / ScaleX, ScaleY = 1 / ScaleY, CenterX = CenterX, CenterY = CenterY };
     }
 
-    public sealed class RotateTransform : Transform
-    {
-        public double Angle { get; set; }
-        public override Point Transform(Point p)
-        {
-            double r = Angle * Math.PI / 180;
-            return new Point(p.X * Math.Cos(r) - p.Y * Math.Sin(r), p.X * Math.Sin(r) + p.Y * Math.Cos(r));
-        }
-        public override GeneralTransform Inverse => new RotateTransform { Angle = -Angle };
-    }
-
-    [ContentProperty("Children")]
-    public sealed class TransformGroup : Transform
-    {
-        public List<Transform> Children { get; set; } = new List<Transform>();
-        public override Point Transform(Point p) { foreach (var t in Children) p = t.Transform(p); return p; }
-        public override GeneralTransform Inverse
-        {
-            get { var g = new TransformGroup(); for (int i = Children.Count - 1; i >= 0; i--) g.Children.Add((Transform)Children[i].Inverse); return g; }
-        }
-    }
-
     public abstract class Projection : DependencyObject { }
 
     public sealed class PlaneProjection : Projection
@@ -198,21 +164,11 @@ namespace System.Windows.Media
         public double RadiusY { get; set; }
     }
 
-    public sealed class EllipseGeometry : Geometry
-    {
-        public Point Center { get; set; }
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
-
     /// <summary>A path geometry kept as its path markup text.</summary>
     public sealed class PathGeometry : Geometry
     {
         public string Data { get; set; }
     }
-
-    public abstract class CacheMode : DependencyObject { }
-    public sealed class BitmapCache : CacheMode { }
 
     public static class VisualTreeHelper
     {
@@ -258,11 +214,6 @@ namespace System.Windows.Media.Effects
         public double Opacity { get; set; } = 1;
         public double ShadowDepth { get; set; } = 5;
     }
-
-    public sealed class BlurEffect : Effect
-    {
-        public double Radius { get; set; } = 5;
-    }
 }
 
 namespace System.Windows.Shapes
@@ -285,18 +236,8 @@ namespace System.Windows.Shapes
         public double RadiusY { get; set; }
     }
 
-    public sealed class Ellipse : Shape { }
-
     public sealed class Path : Shape
     {
         public Geometry Data { get; set; }
-    }
-
-    public sealed class Line : Shape
-    {
-        public double X1 { get; set; }
-        public double Y1 { get; set; }
-        public double X2 { get; set; }
-        public double Y2 { get; set; }
     }
 }

@@ -86,6 +86,4 @@ namespace System.Windows.Controls
     {
         public Type TargetType { get; set; }
     }
-
-    public sealed class ItemsPanelTemplate : FrameworkTemplate { }
 }

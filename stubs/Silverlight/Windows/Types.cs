@@ -14,7 +14,6 @@ namespace System.Windows
     public enum MessageBoxButton { OK = 0, OKCancel = 1 }
     public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
     public enum GridUnitType { Auto = 0, Pixel = 1, Star = 2 }
-    public enum FlowDirection { LeftToRight, RightToLeft }
 
     public struct Point
     {

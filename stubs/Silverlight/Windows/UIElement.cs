@@ -268,7 +268,6 @@ namespace System.Windows
         public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
         public static readonly DependencyProperty NameProperty = DependencyProperty.Register("Name", typeof(string), typeof(FrameworkElement), new PropertyMetadata(""));
         public static readonly DependencyProperty CursorProperty = DependencyProperty.Register("Cursor", typeof(Cursor), typeof(FrameworkElement), null);
-        public static readonly DependencyProperty FlowDirectionProperty = DependencyProperty.Register("FlowDirection", typeof(FlowDirection), typeof(FrameworkElement), null);
 
         ResourceDictionary resources;
         Style appliedStyle;
@@ -290,7 +289,6 @@ namespace System.Windows
         public object Tag { get => GetValue(TagProperty); set => SetValue(TagProperty, value); }
         public string Name { get => (string)GetValue(NameProperty); set => SetValue(NameProperty, value); }
         public Cursor Cursor { get => (Cursor)GetValue(CursorProperty); set => SetValue(CursorProperty, value); }
-        public FlowDirection FlowDirection { get => (FlowDirection)GetValue(FlowDirectionProperty); set => SetValue(FlowDirectionProperty, value); }
         public DependencyObject Parent => parent;
 
         /// <summary>Width where set; the host's content size for the root visual; else what layout would not give here: 0.</summary>
