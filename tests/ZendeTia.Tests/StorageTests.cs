@@ -149,8 +149,21 @@ namespace ZendeTia.Tests
             Assert.False(Host.IsRunning);
             AppSession.Restart();
             var cards = Browser.CardGroups.Single().CardSets.Single().Cards;
-            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener" },
-                cards.SelectMany(c => new[] { Storage.GetCardFaceText(c.storage, true), Storage.GetCardFaceText(c.storage, false) }).Select(t => t.Single()));
+            string[] Faces() => cards.SelectMany(c => new[] { true, false }.Select(front => string.Join("|", Storage.GetCardFaceText(c.storage, front)))).ToArray();
+            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener" }, Faces());
+
+            // one face of each imported card edited and saved: the other face keeps its text, once
+            ClickItem("New Card Set");
+            Input.Click(AppSession.Find<Border>("CardFrontPane"));
+            Input.DropFiles(AppSession.Find<CardFaceDesigner>("DesignerFront"), FaceTests.WriteFile("image.png", FaceTests.Png(20, 10)));
+            Input.Click((UIElement)AppSession.Find<CardThumbnailListBox>("ListBoxCardThumbnails").ItemContainerGenerator.ContainerFromIndex(1));
+            Input.Click(AppSession.Find<Border>("CardBackFacePane"));
+            FaceTests.InsertTextBox("tengo");
+            Click("BtnSave");
+            AppSession.Restart();
+            cards = Browser.CardGroups.Single().CardSets.Single().Cards;
+            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener|tengo" }, Faces());
+            Assert.Single(cards[0].storage.Elements("SideAsset"), a => (string)a.Attribute("Type") == "Image" && (string)a.Attribute("Side") == "Front");
         }
     }
 }

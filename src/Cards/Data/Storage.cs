@@ -585,9 +585,10 @@ namespace ZendeTia
             {
                 return;
             }
-            foreach (var asset in cardElement.Elements("SideAsset").ToList())
+            var sides = cardElement.Elements("SideAsset").ToDictionary(asset => asset, SideOf);
+            foreach (var asset in sides.Keys)
             {
-                asset.SetAttributeValue("Side", SideOf(asset));
+                asset.SetAttributeValue("Side", sides[asset]);
             }
             foreach (var asset in FaceAssets(cardElement, isFront))
             {
