@@ -156,17 +156,25 @@ namespace ZendeTia.Tests
             AppSession.StartFresh();
             var target = OpenNewSet();
             var source = OpenNewSet(false);
-            AddCards(2);
-            var moved = source.Cards[1];
+            AddCards(3);
+            Tag(source);
+            var moved = new[] { source.Cards[2], source.Cards[0] };
 
-            Input.Click(AppSession.Find<Button>("BtnMoveCard"));
-            Input.Click(Host.All().OfType<TextBlock>().Last(t => t.DataContext == target));
-            Click("Confirm");
+            foreach (var card in moved)
+            {
+                Input.Click(Item(source.Cards.IndexOf(card)));
+                Input.Click(AppSession.Find<Button>("BtnMoveCard"));
+                Input.Click(Host.All().OfType<TextBlock>().Last(t => t.DataContext == target));
+                Click("Confirm");
+            }
 
             Assert.Single(source.Cards);
-            Assert.Equal(new[] { moved }, target.Cards);
-            Assert.Same(target, moved.CardSet);
-            Assert.Equal(new[] { moved.storage }, target.StorageElement.Elements());
+            Assert.Equal(moved, target.Cards);
+            Assert.Same(target, moved[1].CardSet);
+            Assert.Equal(moved.Select(c => c.storage), target.StorageElement.Elements());
+            Input.Click(AppSession.Find<Button>("BtnSave"));
+            AppSession.Restart();
+            Assert.Equal(new[] { "2", "0" }, SavedOrder(AppSession.Find<StorageBrowser>("StorageBrowser").CardGroups.Single().CardSets[0]));
         }
 
         [Fact]

@@ -114,6 +114,7 @@ namespace System.Windows.Controls
                 if (i < ItemsHost.Children.Count && ItemsHost.Children[i] == c) continue;
                 ItemsHost.Children.Remove(c);
                 ItemsHost.Children.Insert(i, c);
+                (c as TreeViewItem)?.Joined();
             }
         }
 
@@ -390,6 +391,13 @@ namespace System.Windows.Controls
             if (tree == null) return;
             if (selected) tree.Select(this);
             else if (tree.selectedContainer == this) tree.Select(null);
+        }
+
+        /// <summary>An item already selected when it joins a tree becomes the tree's selection, and so do its items.</summary>
+        internal void Joined()
+        {
+            if (IsSelected) SelectedChanged(true);
+            foreach (var item in this.GetContainers<TreeViewItem>()) item.Joined();
         }
 
         internal static void Prepare(ItemsControl owner, TreeViewItem container, object item, DataTemplate template, Style style)
