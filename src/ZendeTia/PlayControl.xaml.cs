@@ -163,8 +163,11 @@ namespace ZendeTia
                 progressBarTimer.Stop();
             }
 
+            // the order is built again: the card shown keeps its place in it, so that what is graded is what is shown
+            Card shownCard = curCardIndex >= 0 && curCardIndex < cardOrder.Count ? cards[cardOrder[curCardIndex]] : null;
             SetReview();
             SetReviewCounts();
+            ShowCardFace(Math.Max(cardOrder.IndexOf(cards.IndexOf(shownCard)), 0));
         }
 
         public void SetCardSets(List<CardSet> cardSets)
@@ -221,7 +224,7 @@ namespace ZendeTia
             if (view == View_PlaylistNewUnviewedCards || view == View_PlaylistAllCards)
             {
                 var cs = from c in cards
-                         where c.Status == Card.ctNewUnviewed
+                         where view == View_PlaylistAllCards || c.Status == Card.ctNewUnviewed
                          select c;
 
                 int[] cardIndices = new int[cs.Count()];
@@ -1037,7 +1040,7 @@ namespace ZendeTia
                             }
                             break;
                         default:
-                            card.IV = CalcInterval(card.EF, grade);
+                            card.IV = CalcInterval(card.IV, card.EF);
                             break;
                     }
                     ++card.Iteration;
@@ -1057,7 +1060,7 @@ namespace ZendeTia
             return EF;
         }
 
-        int CalcInterval(double prevInterval, int k)
+        int CalcInterval(double prevInterval, double k)
         {
             double x = k * prevInterval;
             if (x % 1 != 0)

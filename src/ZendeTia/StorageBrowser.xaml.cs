@@ -357,7 +357,7 @@ namespace ZendeTia
 					// Rows containing the answer, up to the next question
 					while (rowString != null && !rowString.StartsWith("--"))
 					{
-						if (rowString.StartsWith("a"))
+						if (rowString.StartsWith("a "))
 						{
 							rowString = rowString.Remove(0, 2).TrimStart(' ');
 						}
@@ -388,7 +388,7 @@ namespace ZendeTia
 					rowString = reader.ReadLine();
 				}
 
-				if (reader.EndOfStream)
+				if (rowString == null)
 				{
 					break;
 				}
@@ -428,8 +428,8 @@ namespace ZendeTia
             BackupRestore backup = (BackupRestore) sender;
             backup.Done -= new EventHandler<BackupRestoreArgs>(HandleImportDone);
 
-            if(e.Success)
-                Load();
+            // the browser was unloaded for the import: load what the storage holds now, whether or not the import succeeded
+            Load();
         }
 
 		void HandleExportBackup(object sender, RoutedEventArgs e)

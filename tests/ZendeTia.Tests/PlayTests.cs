@@ -93,7 +93,7 @@ namespace ZendeTia.Tests
             Click("BtnCorrect");
             Assert.Equal(("1", "q2/Front"), (Text("TxtCardCount"), Face()));
             View("All cards");
-            Assert.Equal("", Face());
+            Assert.Equal(("3", "q1/Front"), (Text("TxtCardCount"), Face()));
         }
 
         [Fact]
@@ -225,6 +225,15 @@ namespace ZendeTia.Tests
             Click("btnShuffle");
             Assert.Equal("1", Text("TxtCardIndex"));
             Assert.Equal("3", Text("TxtCardCount"));
+
+            // shuffled, played and paused: the card shown is the card graded
+            while (Face() == "q1/Front") Click("btnShuffle");
+            Click("btnPlay");
+            Click("btnPlay");
+            var shown = set.Cards.Single(c => Face() == Storage.GetCardFaceText(c.storage, true).Single() + "/Front");
+            Click("BtnCorrect");
+            Assert.Equal(new[] { Card.ctCorrect }, set.Cards.Where(c => c.Status != Card.ctNewUnviewed).Select(c => c.Status));
+            Assert.Equal(Card.ctCorrect, shown.Status);
         }
 
         static void GoTo(string number, Key? key)
@@ -244,7 +253,8 @@ namespace ZendeTia.Tests
         [InlineData(Key.G, 2, 1, 2.5, 2.5, 2, 3, 2)]
         [InlineData(Key.G, 2, 3, 2.5, 2.5, 4, 3, 4)]
         [InlineData(Key.G, 3, 4, 2.5, 2.5, 10, 4, 10)]
-        [InlineData(Key.E, 3, 4, 2.3, 2.3, 12, 4, 12)]
+        [InlineData(Key.E, 3, 4, 2.3, 2.3, 10, 4, 10)]
+        [InlineData(Key.G, 4, 10, 2.5, 2.5, 25, 5, 25)]
         public void SpacedGradeSetsEaseIntervalAndNextView(Key grade, int iteration, int iv, double ef, double newEf, int newIv, int newIteration, int days)
         {
             var card = OpenSetOfCards(1, normalMode: false).Cards[0];

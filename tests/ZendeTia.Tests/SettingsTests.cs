@@ -117,6 +117,31 @@ namespace ZendeTia.Tests
         }
 
         [Fact]
+        public void AnIncompleteRestorePointOrAMissingExportLeavesTheStorageAsItIs()
+        {
+            AppSession.StartFresh();
+            NewItem("New Card Group");
+            Click("BtnSave");
+            Click("BtnBackup");
+            WaitForBackupRestore();
+            foreach (var file in Directory.GetFiles(Path.Combine(AppSession.Documents, "ZendeTia", "Backups"), "frc.mp3", SearchOption.AllDirectories))
+                File.Delete(file);
+
+            Click("BtnShowSettings");
+            Input.Click(AppSession.Find<ListBox>("lbPoints").GetContainers<ListBoxItem>().Single());
+            Click("btnRestore");
+            WaitForBackupRestore();
+            Assert.Equal("New Card Group", Groups);
+            Click("BtnImportStorage");
+            WaitForBackupRestore();
+            Assert.Equal("New Card Group", Groups);
+
+            Assert.Equal(2, Host.Messages.Count(m => m.Contains("the storage is left as it is")));
+            AppSession.Restart();
+            Assert.Equal("New Card Group", Groups);
+        }
+
+        [Fact]
         public void AnExportedStorageIsImportedBackWithItsDataFiles()
         {
             AppSession.StartFresh();

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Xml.Linq;
 using StandIn;
 using Xunit;
 
@@ -109,6 +110,17 @@ namespace ZendeTia.Tests
         }
 
         [Fact]
+        public void ASetAddedToAGroupWhoseSetsWereNotReadYetIsThereOnce()
+        {
+            var group = new CardGroup(XElement.Parse("<CardGroup name='Spanish'><CardSet name='Verbs' /></CardGroup>"));
+
+            var added = group.AddCardSet();
+
+            Assert.Equal(new[] { "Verbs", null }, group.CardSets.Select(s => s.StorageElement.Attribute("name")?.Value));
+            Assert.Same(added, group.CardSets.Last());
+        }
+
+        [Fact]
         public void ClickingASetShowsItsCardsAndClickingAGroupThePlaceholder()
         {
             AppSession.StartFresh();
@@ -136,7 +148,7 @@ namespace ZendeTia.Tests
             NewItem("New Card Group");
             NewItem("New Card Set");
             var path = Path.Combine(AppSession.Documents, "cards.txt");
-            File.WriteAllText(path, "Spanish verbs\n-- to be\na ser\nestar\n--to have\ntener\n");
+            File.WriteAllText(path, "Spanish verbs\n-- to be\na ser\nestar\n--to have\ntener\n--to love\namar\na\n--to go\n");
 
             ClickItem("New Card Group");
             Click("BtnImport");
@@ -150,7 +162,7 @@ namespace ZendeTia.Tests
             AppSession.Restart();
             var cards = Browser.CardGroups.Single().CardSets.Single().Cards;
             string[] Faces() => cards.SelectMany(c => new[] { true, false }.Select(front => string.Join("|", Storage.GetCardFaceText(c.storage, front)))).ToArray();
-            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener" }, Faces());
+            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener", "to love", "amar\na", "to go", "" }, Faces());
 
             // one face of each imported card edited and saved: the other face keeps its text, once
             ClickItem("New Card Set");
@@ -162,7 +174,7 @@ namespace ZendeTia.Tests
             Click("BtnSave");
             AppSession.Restart();
             cards = Browser.CardGroups.Single().CardSets.Single().Cards;
-            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener|tengo" }, Faces());
+            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener|tengo", "to love", "amar\na", "to go", "" }, Faces());
             Assert.Single(cards[0].storage.Elements("SideAsset"), a => (string)a.Attribute("Type") == "Image" && (string)a.Attribute("Side") == "Front");
         }
     }

@@ -100,7 +100,7 @@ namespace ZendeTia
             }
             DialogResult = true;
 
-            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Backup,true));
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Backup, null == e.Result));
         }
 
         void backupworker_DoWork(object sender, DoWorkEventArgs e)
@@ -188,7 +188,7 @@ namespace ZendeTia
             }
             DialogResult = true;
 
-            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Restore, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Restore, null == e.Result));
         }
 
         void restoreworker_DoWork(object sender, DoWorkEventArgs e)
@@ -206,7 +206,9 @@ namespace ZendeTia
                 string BackupPath = System.IO.Path.Combine("Backups/", point.Value.Ticks.ToString());
                 string ColorsBackupPath = System.IO.Path.Combine(BackupPath, "Colors");
 
-                // clean up main storage
+                // clean up main storage, once the restore point is known to hold the storage
+                if (!Storage.BackupStorage.FileExists(System.IO.Path.Combine(BackupPath, "frc.mp3")))
+                    throw new FileNotFoundException("The restore point holds no storage; the storage is left as it is.");
                 Storage.MainStorage.DeleteFile("frc.mp3");
                 Storage.MainStorage.DeleteDirectory("colors");
                 Storage.MainStorage.CreateDirectory("colors");
@@ -275,7 +277,7 @@ namespace ZendeTia
             }
             DialogResult = true;
 
-            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Delete, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Delete, null == e.Result));
         }
 
         void deleteworker_DoWork(object sender, DoWorkEventArgs e)
@@ -350,7 +352,7 @@ namespace ZendeTia
             }
             DialogResult = true;
 
-            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Import, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Import, null == e.Result));
         }
 
         void importworker_DoWork(object sender, DoWorkEventArgs e)
@@ -366,7 +368,9 @@ namespace ZendeTia
                 StorageSystem IS1 = StorageSystemLocal.Instance;
                 StorageSystem IS2 = StorageSystemIsolated.Instance;
 
-                // clean up destination storage
+                // clean up destination storage, once the source is known to hold the storage
+                if (!IS1.FileExists("frc.mp3"))
+                    throw new FileNotFoundException("There is no exported storage to import; the storage is left as it is.");
                 IS2.DeleteFile("frc.mp3");
                 IS2.DeleteDirectory("colors");
 
@@ -433,7 +437,7 @@ namespace ZendeTia
             }
             DialogResult = true;
 
-            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Export, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupRestoreOperation.Export, null == e.Result));
         }
 
         void exportworker_DoWork(object sender, DoWorkEventArgs e)

@@ -59,6 +59,7 @@ namespace ZendeTia
         }
         public CardSet AddCardSet()
         {
+            ReadOnlyObservableCollection<CardSet> cardSets = CardSets; // the sets in the xml are read before the new one joins it
             XElement newSetElement = new XElement("CardSet");
             StorageElement.Add(newSetElement);
             CardSet cardSet = new CardSet(newSetElement, this);

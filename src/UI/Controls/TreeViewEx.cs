@@ -30,7 +30,8 @@ namespace ZendeTia
                 if (base.SelectedItem != value)
                 {
                     var container = this.GetContainerFromItem(value);
-                    container.IsSelected = true;
+                    if (container != null)
+                        container.IsSelected = true;
                 }
             }
         }
@@ -70,6 +71,8 @@ namespace ZendeTia
                 {
                     _originalText = textbox.Text;
                     textbox.SelectionStart = textbox.Text.Length;
+                    textbox.KeyUp -= OnTextBoxKeyUp;
+                    textbox.LostFocus -= OnTextBoxLostFocus;
                     textbox.KeyUp += OnTextBoxKeyUp;
                     textbox.LostFocus += OnTextBoxLostFocus;
                     textbox.Focus();
