@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Browser;
 using System.Windows.Controls;
 using System;
 using System.Windows.Documents;
@@ -154,7 +155,7 @@ namespace ZendeTia
 
             if (rtb != null)
             {
-                rtb.Selection.Text = string.Format("&{0};", parameter);
+                rtb.Selection.Text = HttpUtility.HtmlDecode(string.Format("&{0};", parameter));
                 rtb.Focus();
             }
         }

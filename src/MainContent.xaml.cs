@@ -290,13 +290,13 @@ namespace ZendeTia
             {
                 if (IsImageFile(info.Extension))
                 {
-                    Stream stream = info.OpenRead();
-                    ImportImage(stream, designer);
+                    using (Stream stream = info.OpenRead())
+                        ImportImage(stream, designer);
                 }
-                else if (CheckIfFontFile(info.Extension))
+                else if (IsAudioVideoFile(info.Extension))
                 {
-                    Stream stream = info.OpenRead();
-                    ImportAudioVideo(stream, designer);
+                    using (Stream stream = info.OpenRead())
+                        ImportAudioVideo(stream, designer);
                 }
             }
         }
@@ -306,6 +306,14 @@ namespace ZendeTia
             return extension.Equals(".png", StringComparison.InvariantCultureIgnoreCase)
                 || extension.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase)
                 || extension.Equals(".jpeg", StringComparison.InvariantCultureIgnoreCase);
+        }
+
+        private bool IsAudioVideoFile(string extension)
+        {
+            return extension.Equals(".mp3", StringComparison.InvariantCultureIgnoreCase)
+                || extension.Equals(".wma", StringComparison.InvariantCultureIgnoreCase)
+                || extension.Equals(".wmv", StringComparison.InvariantCultureIgnoreCase)
+                || extension.Equals(".mp4", StringComparison.InvariantCultureIgnoreCase);
         }
 
         private void ApplyThumbnailToSelectedCardFace(ImageSource imageSource)
@@ -466,10 +474,12 @@ namespace ZendeTia
 
         public void OnInsertMediaFromFile()
         {
-            Stream stream = BrowseForFile(LocalizationResources.Instance.AudioVideoFileFilter);
-            if (stream != null)
+            using (Stream stream = BrowseForFile(LocalizationResources.Instance.AudioVideoFileFilter))
             {
-                ImportAudioVideo(stream);
+                if (stream != null)
+                {
+                    ImportAudioVideo(stream);
+                }
             }
         }
 

@@ -166,7 +166,7 @@ namespace ZendeTia
 			{
 				ProgressMessage.Text += "(Some images were skipped because you did not have enough space available on this device. You can free up additional space by unloading some decks or images at any time. Images can be loaded later if you want to try again.)\n\n";
 
-				ProgressMessage.Text += "Importing images is complete. Loaded " + uri.ToString( ) + " of " + total.ToString( ) + " images.";
+				ProgressMessage.Text += "Importing images is complete. Loaded " + ( total - uri ).ToString( ) + " of " + total.ToString( ) + " images.";
 			}
 			else
 				ProgressMessage.Text += "Importing images is complete.";
@@ -243,6 +243,7 @@ namespace ZendeTia
 			WebClient wc = sender as WebClient;
 
 			wc.OpenReadCompleted -= new OpenReadCompletedEventHandler( webClient_OpenReadCompleted );
+			wc.DownloadProgressChanged -= new DownloadProgressChangedEventHandler( webClient_DownloadProgressChanged );
 
 			if( e.Error != null )
 				ReportLoaderProgressChanged( ProgressStatus.InternalError );

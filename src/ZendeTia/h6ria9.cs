@@ -42,6 +42,7 @@ namespace ZendeTia
         {
             base.OnApplyTemplate();
             this.textBlock = (TextBlock)this.GetTemplateChild("PlaceHolderTextBlock");
+            this.TextChanged += TextBox_TextChanged;
         }
 
         #endregion

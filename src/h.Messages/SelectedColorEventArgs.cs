@@ -6,5 +6,10 @@ namespace ZendeTia
     public class SelectedColorEventArgs : EventArgs
     {
         public readonly Color SelectedColor;
+
+        public SelectedColorEventArgs(Color selectedColor)
+        {
+            SelectedColor = selectedColor;
+        }
     }
 }

@@ -33,6 +33,7 @@ namespace ZendeTia {
         public override void OnApplyTemplate() {
             base.OnApplyTemplate();
             this.PlaceholderTextBlock = (TextBlock)this.GetTemplateChild("PlaceholderTextBlock");
+            this.TextChanged += InfoTextBox_TextChanged;
         }
 
         private void PlaceholderTextUpdated(String newValue) {

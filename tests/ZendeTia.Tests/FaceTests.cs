@@ -172,13 +172,18 @@ namespace ZendeTia.Tests
             Assert.True(Host.WaitUntil(() => players.All(p => ((MediaElement)p.FindName("Media")).CurrentState == MediaElementState.Stopped)));
             Assert.Equal(new Uri(server.Url("clip.mp4")), players[1].Source);
             Assert.Equal(Named<CardFaceDesigner>("DesignerBack").SelectedElement, face.OfType<MediaPlayer>().Last());
+
+            // dropped files: audio and video become players, fonts are not placed
+            Input.DropFiles(Named<CardFaceDesigner>("DesignerBack"), WriteFile("drop.mp3", new byte[3]), WriteFile("font.ttf", new byte[5]));
+            var dropped = Assert.Single(face.OfType<MediaPlayer>().Skip(2));
+            using (var kept = Storage.OpenDataFileForReading((string)dropped.Source)) Assert.Equal(3, kept.Length);
         }
 
         [Fact]
         public void AVideoServiceAddressShowsAPlaceholderThatOpensThePlayer()
         {
             using var server = new ImageServer(); // the web proxy: nothing leaves this machine
-            server.Files["http://www.youtube.com/v/abc&ap=%2526fmt%3D22&hl=en_U"] = Png(120, 90);
+            server.Files["http://img.youtube.com/vi/abc/0.jpg"] = Png(120, 90);
             var proxy = System.Net.Http.HttpClient.DefaultProxy;
             System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(server.Url(""));
             try
@@ -265,7 +270,7 @@ namespace ZendeTia.Tests
             var box = InsertTextBox("x = ");
             Input.Click(Named<Button>("BtnInsertSymbol"));
             Input.Click(Shown<ListBoxItem>("alpha"));
-            Assert.Equal("x = &alpha;", Text(box));
+            Assert.Equal("x = \u03b1", Text(box));
             Input.Click(Named<CardFaceDesigner>("DesignerFront"));
             Assert.Empty(Host.Roots.OfType<SymbolsControl>());
             Assert.False(Host.IsVisible(Host.Find<Button>("BtnInsertSymbol")));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -151,8 +152,14 @@ namespace ZendeTia.Tests
             var dialog = AppSession.Window<FormatCardsDialog>();
             FaceTests.Choose(Host.Descendants(dialog).OfType<ComboBox>().First(), f => (string)f == "Verdana");
             FaceTests.Choose(Host.Descendants(dialog).OfType<ComboBox>().Last(), s => (double)s == 32);
-            Input.Click(Host.Descendants(dialog).OfType<Button>().First(b => b.Name == "OKButton"));
-            Assert.True(Host.WaitUntil(() => !Host.OpenWindows.Any()));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma: the stored places are read all the same
+            try
+            {
+                Input.Click(Host.Descendants(dialog).OfType<Button>().First(b => b.Name == "OKButton"));
+                Assert.True(Host.WaitUntil(() => !Host.OpenWindows.Any()));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
 
             var texts = Stored().Descendants("SideAsset").ToList();
             Assert.Equal(2, texts.Count);

@@ -60,7 +60,7 @@ namespace ZendeTia
         if (ms[0].Groups.Count >= 1)
           {
           string videoId = ms[0].Groups[1].Value;
-          result = new Uri(string.Format("http://www.youtube.com/v/{0}&ap=%2526fmt%3D22&hl=en_U", videoId), UriKind.RelativeOrAbsolute);
+          result = new Uri(string.Format("http://img.youtube.com/vi/{0}/0.jpg", Uri.EscapeDataString(videoId)), UriKind.RelativeOrAbsolute);
           return true;
           }
         }

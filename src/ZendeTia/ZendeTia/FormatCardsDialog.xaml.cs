@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -201,10 +202,10 @@ namespace ZendeTia
                             }
                         }
 
-                        double left = double.Parse(xe.Attribute(h.av.arf(8084)).Value) * 400d;
-                        double top = double.Parse(xe.Attribute(h.av.arf(8090)).Value) * 307.87;
-                        double.Parse(xe.Attribute(h.av.arf(8096)).Value);
-                        double.Parse(xe.Attribute(h.av.arf(8110)).Value);
+                        double left = double.Parse(xe.Attribute(h.av.arf(8084)).Value, CultureInfo.InvariantCulture) * 400d;
+                        double top = double.Parse(xe.Attribute(h.av.arf(8090)).Value, CultureInfo.InvariantCulture) * 307.87;
+                        double.Parse(xe.Attribute(h.av.arf(8096)).Value, CultureInfo.InvariantCulture);
+                        double.Parse(xe.Attribute(h.av.arf(8110)).Value, CultureInfo.InvariantCulture);
 
                         App.Instance.MainContent.ThumbnailStagingArea.Children.Add(rtb);
                         rtb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));

@@ -68,7 +68,8 @@ namespace ZendeTia
         {
             BrushPickerDropDown picker = d as BrushPickerDropDown;
             bool nv = (bool)e.NewValue;
-            picker.comboBox.IsDropDownOpen = nv;
+            if (picker.comboBox != null)
+                picker.comboBox.IsDropDownOpen = nv;
         }
 
         /// <summary>
@@ -99,6 +100,7 @@ namespace ZendeTia
 
             comboBox.DropDownOpened += new EventHandler(OnComboBoxDropDownOpened);
             comboBox.DropDownClosed += new EventHandler(OnComboBoxDropDownClosed);
+            comboBox.IsDropDownOpen = IsDropDownOpen;
         }
 
         /// <summary>

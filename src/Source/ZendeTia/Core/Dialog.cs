@@ -31,6 +31,7 @@ namespace ZendeTia
             _show = true;
             _location = location;
             EnsurePopup();
+            _content.Margin = new Thickness(_location.X, _location.Y, 0, 0);
             _popup.IsOpen = true;
         }
 
@@ -68,7 +69,6 @@ namespace ZendeTia
                 _content = GetContent();
                 _content.VerticalAlignment = VerticalAlignment.Top;
                 _content.HorizontalAlignment = HorizontalAlignment.Left;
-                _content.Margin = new Thickness(_location.X, _location.Y, 0, 0);
                 _layoutRoot.Children.Add(_content);
 
                 _popup.Child = _layoutRoot;

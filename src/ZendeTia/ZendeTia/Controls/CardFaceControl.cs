@@ -23,7 +23,7 @@ namespace ZendeTia
                 {
                     if (IsSupportedExtension(file.Extension))
                     {
-                        file.OpenRead();
+                        file.OpenRead().Dispose();
                     }
                 }
             }
