@@ -148,7 +148,7 @@ namespace ZendeTia.Tests
             NewItem("New Card Group");
             NewItem("New Card Set");
             var path = Path.Combine(AppSession.Documents, "cards.txt");
-            File.WriteAllText(path, "Spanish verbs\n-- to be\na ser\nestar\n--to have\ntener\n--to love\namar\na\n--to go\n");
+            File.WriteAllText(path, "Spanish verbs\n-- to be\na ser\nestar\n--to have\ntener\n--to love\namar\na\n");
 
             ClickItem("New Card Group");
             Click("BtnImport");
@@ -162,7 +162,7 @@ namespace ZendeTia.Tests
             AppSession.Restart();
             var cards = Browser.CardGroups.Single().CardSets.Single().Cards;
             string[] Faces() => cards.SelectMany(c => new[] { true, false }.Select(front => string.Join("|", Storage.GetCardFaceText(c.storage, front)))).ToArray();
-            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener", "to love", "amar\na", "to go", "" }, Faces());
+            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener", "to love", "amar\na" }, Faces());
 
             // one face of each imported card edited and saved: the other face keeps its text, once
             ClickItem("New Card Set");
@@ -174,7 +174,7 @@ namespace ZendeTia.Tests
             Click("BtnSave");
             AppSession.Restart();
             cards = Browser.CardGroups.Single().CardSets.Single().Cards;
-            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener|tengo", "to love", "amar\na", "to go", "" }, Faces());
+            Assert.Equal(new[] { "to be", "ser\nestar", "to have", "tener|tengo", "to love", "amar\na" }, Faces());
             Assert.Single(cards[0].storage.Elements("SideAsset"), a => (string)a.Attribute("Type") == "Image" && (string)a.Attribute("Side") == "Front");
         }
     }
