@@ -31,14 +31,4 @@ namespace ZendeTia {
             ComboBoxEx.PopupContentTemplateProperty = System.Windows.DependencyProperty.Register("PopupContentTemplate", typeof (DataTemplate), typeof (ComboBoxEx), new System.Windows.PropertyMetadata(null, ComboBoxEx.OnPopupContentTemplateChanged));
         }
     }
-
-    public class BackupRestoreArgs : EventArgs {
-        public enum BackupRestoreOperation { Backup, Restore, Delete, Import, Export }
-        public BackupRestoreArgs(BackupRestoreOperation type, bool success) {
-            Type = type;
-            Success = success;
-        }
-        public readonly BackupRestoreOperation Type;
-        public readonly bool Success;
-    }
 }
