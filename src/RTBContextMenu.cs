@@ -76,7 +76,7 @@ namespace ZendeTia
             italicImage.Width = 16;
             italicImage.Height = 16;
             italicImage.Margin = new Thickness(1, 0, 0, 0);
-            italicImage.Source = new BitmapImage(new Uri("/IxbeVanFlashcards;component/Images/ItalicButton.png", UriKind.RelativeOrAbsolute));
+            italicImage.Source = new BitmapImage(new Uri("/ZendeTia;component/Images/ItalicButton.png", UriKind.RelativeOrAbsolute));
             italicContent.Children.Add(italicImage);
 
             TextBlock italicText = new TextBlock();
@@ -108,7 +108,7 @@ namespace ZendeTia
             underlineImage.Width = 16;
             underlineImage.Height = 16;
             underlineImage.Margin = new Thickness(1, 0, 0, 0);
-            underlineImage.Source = new BitmapImage(new Uri("/IxbeVanFlashcards;component/Images/UnderlineButton.png", UriKind.RelativeOrAbsolute));
+            underlineImage.Source = new BitmapImage(new Uri("/ZendeTia;component/Images/UnderlineButton.png", UriKind.RelativeOrAbsolute));
             underlineContent.Children.Add(underlineImage);
 
             TextBlock underlineText = new TextBlock();
@@ -138,7 +138,7 @@ namespace ZendeTia
             pasteImage.Width = 16;
             pasteImage.Height = 16;
             pasteImage.Margin = new Thickness(1, 0, 0, 0);
-            pasteImage.Source = new BitmapImage(new Uri("/IxbeVanFlashcards;component/Images/PasteButton.png", UriKind.RelativeOrAbsolute));
+            pasteImage.Source = new BitmapImage(new Uri("/ZendeTia;component/Images/PasteButton.png", UriKind.RelativeOrAbsolute));
             pasteContent.Children.Add(pasteImage);
 
             TextBlock pasteText = new TextBlock();
