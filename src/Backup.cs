@@ -365,28 +365,28 @@ namespace ZendeTia
 
             try
             {
-                StorageSystem IS1 = StorageSystemLocal.Instance;
-                StorageSystem IS2 = StorageSystemIsolated.Instance;
+                StorageSystem source = StorageSystemLocal.Instance;
+                StorageSystem destination = StorageSystemIsolated.Instance;
 
                 // clean up destination storage, once the source is known to hold the storage
-                if (!IS1.FileExists("frc.mp3"))
+                if (!source.FileExists("frc.mp3"))
                     throw new FileNotFoundException("There is no exported storage to import; the storage is left as it is.");
-                IS2.DeleteFile("frc.mp3");
-                IS2.DeleteDirectory("colors");
+                destination.DeleteFile("frc.mp3");
+                destination.DeleteDirectory("colors");
 
                 // copy all source storage to destination storage
-                if (IS1.DirectoryExists("colors"))
+                if (source.DirectoryExists("colors"))
                 {
-                    IS2.CreateDirectory("colors");
+                    destination.CreateDirectory("colors");
 
-                    foreach (string colorname in IS1.GetFileNames(@"colors"))
+                    foreach (string colorname in source.GetFileNames(@"colors"))
                     {
-                        IS2.CopyFrom(IS1, System.IO.Path.Combine(@"colors", colorname), System.IO.Path.Combine(@"colors", colorname));
+                        destination.CopyFrom(source, System.IO.Path.Combine(@"colors", colorname), System.IO.Path.Combine(@"colors", colorname));
                         bw.ReportProgress(++progress);
                     }
                 }
 
-                IS2.CopyFrom(IS1, "frc.mp3", "frc.mp3");
+                destination.CopyFrom(source, "frc.mp3", "frc.mp3");
             }
             catch (Exception ex) { e.Result = ex; }
         }
@@ -450,26 +450,26 @@ namespace ZendeTia
 
             try
             {
-                StorageSystem IS1 = StorageSystemIsolated.Instance;
-                StorageSystem IS2 = StorageSystemLocal.Instance;
+                StorageSystem source = StorageSystemIsolated.Instance;
+                StorageSystem destination = StorageSystemLocal.Instance;
 
                 // clean up destination storage
-                IS2.DeleteFile("frc.mp3");
-                IS2.DeleteDirectory("colors");
+                destination.DeleteFile("frc.mp3");
+                destination.DeleteDirectory("colors");
 
                 // copy all source storage to destination storage
-                if (IS1.DirectoryExists("colors"))
+                if (source.DirectoryExists("colors"))
                 {
-                    IS2.CreateDirectory("colors");
+                    destination.CreateDirectory("colors");
 
-                    foreach (string colorname in IS1.GetFileNames(@"colors"))
+                    foreach (string colorname in source.GetFileNames(@"colors"))
                     {
-                        IS2.CopyFrom(IS1, System.IO.Path.Combine(@"colors", colorname), System.IO.Path.Combine(@"colors", colorname));
+                        destination.CopyFrom(source, System.IO.Path.Combine(@"colors", colorname), System.IO.Path.Combine(@"colors", colorname));
                         bw.ReportProgress(++progress);
                     }
                 }
 
-                IS2.CopyFrom(IS1, "frc.mp3", "frc.mp3");
+                destination.CopyFrom(source, "frc.mp3", "frc.mp3");
             }
             catch (Exception ex) { e.Result = ex; }
         }

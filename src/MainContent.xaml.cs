@@ -895,8 +895,8 @@ namespace ZendeTia
 
         private void RadWindow_Closed(object sender, Telerik.Windows.Controls.WindowClosedEventArgs e)
         {
-            CardSet temp = (sender as FrameworkElement).Tag as CardSet;
-            if (temp == null) return;
+            CardSet targetCardSet = (sender as FrameworkElement).Tag as CardSet;
+            if (targetCardSet == null) return;
             Card[] cards = new Card[ThumbnailList.SelectedCards.Count];
             ThumbnailList.SelectedCards.CopyTo(cards, 0);
             foreach (Card c in cards)
@@ -904,8 +904,8 @@ namespace ZendeTia
                 cardSet.RemoveCard(c);
                 sourceCardList.CollectionChanged -= OnSourceCardListChanged;
                 sourceCardList.Remove(c);
-                temp.InsertCard(c, temp.Cards.Count(), true);
-                c.CardSet = temp;
+                targetCardSet.InsertCard(c, targetCardSet.Cards.Count(), true);
+                c.CardSet = targetCardSet;
                 sourceCardList.CollectionChanged += OnSourceCardListChanged;
                 UpdateCardIndices();
             }

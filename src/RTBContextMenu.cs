@@ -16,9 +16,9 @@ namespace ZendeTia
     {
         RichTextBox richTextBox;
 
-        Button boldButton;
-        Button italicButton;
-        Button underlineButton;
+        Button copyButton;
+        Button cutButton;
+        Button pasteButton;
 
         public RTBContextMenu(RichTextBox richTextBox)
         {
@@ -30,14 +30,14 @@ namespace ZendeTia
             // tool box
             var contents = (FrameworkElement)((DataTemplate)App.Current.Resources["RTBContextMenu_Template"]).LoadContent();
 
-            boldButton = (Button)contents.FindName("BoldButton");
-            italicButton = (Button)contents.FindName("ItalicButton");
-            underlineButton = (Button)contents.FindName("UnderlineButton");
+            copyButton = (Button)contents.FindName("CopyButton");
+            cutButton = (Button)contents.FindName("CutButton");
+            pasteButton = (Button)contents.FindName("PasteButton");
 
 
-            boldButton.Click += new RoutedEventHandler(Copy);
-            italicButton.Click += new RoutedEventHandler(CutButton);
-            underlineButton.Click += new RoutedEventHandler(PasteButton);
+            copyButton.Click += new RoutedEventHandler(CopyButton_Click);
+            cutButton.Click += new RoutedEventHandler(CutButton_Click);
+            pasteButton.Click += new RoutedEventHandler(PasteButton_Click);
 
             return contents;
         }
@@ -153,15 +153,15 @@ namespace ZendeTia
 
         }
 
-        void PasteButton(object sender, RoutedEventArgs e)
+        void PasteButton_Click(object sender, RoutedEventArgs e)
         {
             PasteClipBoardText();
         }
-        void CutButton(object sender, RoutedEventArgs e)
+        void CutButton_Click(object sender, RoutedEventArgs e)
         {
             CutText();
         }
-        void Copy(object sender, RoutedEventArgs e)
+        void CopyButton_Click(object sender, RoutedEventArgs e)
         {
             CopyText();
         }

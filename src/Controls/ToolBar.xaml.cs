@@ -7,42 +7,42 @@ namespace ZendeTia
 {
     public partial class ToolBar : UserControl
     {
-        private CardSearchWindow SearchBox;
+        private CardSearchWindow SearchWindow;
 
         public ToolBar()
         {
             InitializeComponent();
-            SearchBox = new CardSearchWindow();
+            SearchWindow = new CardSearchWindow();
             AutocompleteSearchBox.KeyDown += AutocompleteSearchBox_KeyDown;
         }
 
         private void AutocompleteSearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            AutocompleteSearchBox.Text = SearchBox.SearchText.Text;
+            AutocompleteSearchBox.Text = SearchWindow.SearchText.Text;
         }
 
         private void AutocompleteSearchBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
             {
-                SearchBox.Search(AutocompleteSearchBox.Text);
+                SearchWindow.Search(AutocompleteSearchBox.Text);
             }
         }
         private void SearchButton_Click(object sender, RoutedEventArgs e)
         {
-            SearchBox.Search(AutocompleteSearchBox.Text);
+            SearchWindow.Search(AutocompleteSearchBox.Text);
         }
 
         private void BtnShowSettings_Click(object sender, RoutedEventArgs e)
         {
-            var Settings = new SettingsWindow();
-            Settings.Closed += (sender2, e2) =>
+            var settingsWindow = new SettingsWindow();
+            settingsWindow.Closed += (sender2, e2) =>
                 {
                     if ((sender2 as ChildWindow).DialogResult == true)
                     {
                     }
                 };
-            Settings.Show();
+            settingsWindow.Show();
         }
 
         private void AutocompleteSearchBox_Populating(object sender, PopulatingEventArgs e)

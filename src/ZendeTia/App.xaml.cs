@@ -10,13 +10,13 @@ namespace ZendeTia
     public partial class App : Application
     {
         private MACAddressManager macmanager;
-        private MacTest maptest;
+        private MacTest macTest;
         private bool isShuttingDown;
 
         void ListBox_macchanged(object sender, EventArgs e)
         {
             MACAddressManager ctrl = (MACAddressManager)sender;
-            maptest.ListBox.Items.Add(ctrl.MACAddress);
+            macTest.ListBox.Items.Add(ctrl.MACAddress);
         }
 
         private Window rootWindow;

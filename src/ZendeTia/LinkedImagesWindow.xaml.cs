@@ -33,7 +33,7 @@ namespace ZendeTia
 		private XElement asset;
 		private int remaining;
 		private int total;
-		private int uri;
+		private int failed;
 		private long length;
 		private bool cancelled;
 		private bool webClientBusy, progressBusy;
@@ -104,7 +104,7 @@ namespace ZendeTia
 			length = 0;
 
 			asset = null;
-			uri = 0;
+			failed = 0;
 
 			LoaderStatus.Visibility = Visibility.Visible;
 			UnloaderStatus.Visibility = Visibility.Collapsed;
@@ -146,7 +146,7 @@ namespace ZendeTia
 					LoaderProgressBar2.IsIndeterminate = false;
 					break;
 				case ProgressStatus.InternalError:
-					uri++;
+					failed++;
 					break;
 				case ProgressStatus.RequestingStorageSpace:
 					cancelled = !ss.RequestFreeSpace( length );
@@ -162,11 +162,11 @@ namespace ZendeTia
 			LoaderProgressBar2.Value = 100;
 			LoaderProgressBar2.IsIndeterminate = false;
 
-			if( uri > 0 )
+			if( failed > 0 )
 			{
 				ProgressMessage.Text += "(Some images were skipped because you did not have enough space available on this device. You can free up additional space by unloading some decks or images at any time. Images can be loaded later if you want to try again.)\n\n";
 
-				ProgressMessage.Text += "Importing images is complete. Loaded " + ( total - uri ).ToString( ) + " of " + total.ToString( ) + " images.";
+				ProgressMessage.Text += "Importing images is complete. Loaded " + ( total - failed ).ToString( ) + " of " + total.ToString( ) + " images.";
 			}
 			else
 				ProgressMessage.Text += "Importing images is complete.";

@@ -31,12 +31,12 @@ namespace ZendeTia
         }
 
         private void UpdateLinkedImagesDisplay() {
-            var lin = Storage.LoadedLinkedImageAssets.Count;
-            var lim = Storage.LinkedImageAssets.Count;
-            LinkedImagesLoaded.Text = lin.ToString();
-            LinkedImagesTotal.Text = lim.ToString();
-            btnUnloadLinkedImages.IsEnabled = lin > 0;
-            btnLoadLinkedImages.IsEnabled = lin < lim;
+            var loaded = Storage.LoadedLinkedImageAssets.Count;
+            var total = Storage.LinkedImageAssets.Count;
+            LinkedImagesLoaded.Text = loaded.ToString();
+            LinkedImagesTotal.Text = total.ToString();
+            btnUnloadLinkedImages.IsEnabled = loaded > 0;
+            btnLoadLinkedImages.IsEnabled = loaded < total;
             this.chkCheckLinkedImages.IsChecked = Settings.Instance.CheckLinkedImages;
         }
 

@@ -378,9 +378,9 @@ namespace ZendeTia
 						}
 					}
 
-					XElement backSlide = XElement.Parse("<SideAsset xml:space=\"preserve\" />");
-					Storage.SaveTextAsset(backSlide, answerTextBox);
-					cardElement.Add(backSlide);
+					XElement backSide = XElement.Parse("<SideAsset xml:space=\"preserve\" />");
+					Storage.SaveTextAsset(backSide, answerTextBox);
+					cardElement.Add(backSide);
 					cardSetElement.Add(cardElement);
 				}
 				else

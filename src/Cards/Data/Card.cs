@@ -383,24 +383,24 @@ namespace ZendeTia
             }
         }
 
-        internal void MoveTo(XElement newIndex, int newPos, bool insertLast = false)
+        internal void MoveTo(XElement setElement, int newPos, bool insertLast = false)
         {
             XElement target = null;
             this.isBeingRemoved = false;
 
-            if (newIndex.Elements().Count() == 0)
+            if (setElement.Elements().Count() == 0)
             {
-                newIndex.AddFirst(this.storage);
+                setElement.AddFirst(this.storage);
                 return;
             }
 
-            if (newPos == newIndex.Elements().Count())
+            if (newPos == setElement.Elements().Count())
             {
-                target = newIndex.Elements().Last();
+                target = setElement.Elements().Last();
                 insertLast = true;
             }
             else
-                target = newIndex.Elements().ElementAt(newPos);
+                target = setElement.Elements().ElementAt(newPos);
 
             if (insertLast)
                 target.AddAfterSelf(this.storage);

@@ -172,13 +172,13 @@ namespace ZendeTia
             {
             if (GetVideoServiceUri(uri, out thumbnailUri))
               {
-              var y = new MediaPlayerPlaceholder();
-              y.Source = uri;
-              y.Thumbnail.Source = new BitmapImage()
+              var placeholder = new MediaPlayerPlaceholder();
+              placeholder.Source = uri;
+              placeholder.Thumbnail.Source = new BitmapImage()
                 {
                 UriSource = thumbnailUri,
                 };
-              return y;
+              return placeholder;
               }
             VideoPlayer.Page page = new VideoPlayer.Page
             {

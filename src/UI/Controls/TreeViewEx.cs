@@ -81,9 +81,8 @@ namespace ZendeTia
         }
 
         // saves or cancels the edit and detaches from the text box
-        private void EndEdit(TextBox b, bool save = true)
+        private void EndEdit(TextBox box, bool save = true)
         {
-            var box = b;
             (box.GetBindingExpression(TextBox.TextProperty).DataItem as EditingBase).IsEditing = false;
             if (save)
             {
