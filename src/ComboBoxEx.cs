@@ -12,7 +12,6 @@ namespace ZendeTia {
         }
 
         private static void OnPopupContentChanged(System.Windows.DependencyObject sender, System.Windows.DependencyPropertyChangedEventArgs e) {
-            Object newValue = e.NewValue;
         }
 
         public static readonly System.Windows.DependencyProperty PopupContentTemplateProperty;
@@ -23,7 +22,6 @@ namespace ZendeTia {
         }
 
         private static void OnPopupContentTemplateChanged(System.Windows.DependencyObject sender, System.Windows.DependencyPropertyChangedEventArgs e) {
-            System.Windows.DataTemplate template = e.NewValue as DataTemplate;
         }
 
         static ComboBoxEx() {

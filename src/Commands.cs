@@ -132,7 +132,6 @@ namespace ZendeTia
 
         private static void SelectedElementPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            var newValue = e.NewValue;
         }
 
         public bool CanExecute(object parameter)

@@ -284,8 +284,7 @@ namespace ZendeTia
 
         private void OnFileDroppedOnCardSide(CardFaceDesigner designer, DragEventArgs e)
         {
-            IDataObject obj = e.Data;
-            FileInfo[] fileInfo = (FileInfo[])obj.GetData(DataFormats.FileDrop);
+            FileInfo[] fileInfo = (FileInfo[])e.Data.GetData(DataFormats.FileDrop);
             foreach (FileInfo info in fileInfo)
             {
                 if (IsImageFile(info.Extension))
@@ -878,8 +877,8 @@ namespace ZendeTia
             gr.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
             TreeView tv = new TreeView();
             tv.ItemsSource = (StorageBrowser.TreeViewStorage.ItemsSource);
-            tv.ItemContainerStyle = (Style)(App.Current as App).Resources["MetroTreeViewItemStyle"];
-            tv.ItemTemplate = (DataTemplate)(App.Current as App).Resources["MetroDataTemplate"];
+            tv.ItemContainerStyle = (Style)App.Current.Resources["MetroTreeViewItemStyle"];
+            tv.ItemTemplate = (DataTemplate)App.Current.Resources["MetroDataTemplate"];
             gr.Children.Add(tv);
             Button btn = new Button() { Content = LocalizationResources.Instance.Confirm, HorizontalAlignment = HorizontalAlignment.Center };
             btn.Click += (s1, e1) =>
@@ -965,7 +964,7 @@ namespace ZendeTia
                     break;
             }
             playControl = new PlayControl();
-            (App.Instance.MainPage.MainContainer as Panel).Children.Insert(1, playControl);
+            App.Instance.MainPage.MainContainer.Children.Insert(1, playControl);
             playControl.BtnEndPlay.Click += OnBtnEndPlay;
             playControl.SetCardSets(cardSets);
             playControl.Focus();
@@ -977,7 +976,7 @@ namespace ZendeTia
             playControl.StopTimers();
             Settings.Instance.Save();
             playControl.BtnEndPlay.Click -= OnBtnEndPlay;
-            (App.Instance.MainPage.MainContainer as Panel).Children.Remove(playControl);
+            App.Instance.MainPage.MainContainer.Children.Remove(playControl);
             playControl = null;
             ThumbnailList.UpdateSpacedCardStats();
             App.Instance.Save(false);

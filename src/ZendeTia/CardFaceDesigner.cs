@@ -109,8 +109,6 @@ namespace ZendeTia {
         ///  Mostly this property is used to modify the background color
         /// </summary>
         private static void IsCardFrontProperty_ValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-            bool front = (bool)e.NewValue;
-
         }
         #endregion
 

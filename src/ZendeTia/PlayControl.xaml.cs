@@ -31,7 +31,6 @@ namespace ZendeTia
 
         static void OnCardFaceCanvasPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
-            Canvas c = args.NewValue as Canvas;
         }
 
         List<Card> cards;

@@ -32,7 +32,7 @@ namespace ZendeTia
         private void Document_PrintPage(object sender, PrintPageEventArgs e)
         {
             bool portrait = e.PrintableArea.Height >= e.PrintableArea.Width;
-            Page page = portrait ? (Page)new Print6() : new Print4();
+            Page page = portrait ? new Print6() : new Print4();
             int slots = portrait ? 6 : 4;
             for (int slot = 1; slot <= slots && printed < cards.Count; slot++, printed++)
             {

@@ -135,10 +135,9 @@ namespace ZendeTia
             }
         }
 
-        void restorerestorepoints_Done(object sender, EventArgs e)
+        void restorerestorepoints_Done(object sender, BackupRestoreArgs e)
         {
-            var brea = (BackupRestoreArgs)e;
-            switch (brea.Type) {
+            switch (e.Type) {
                 case BackupRestoreArgs.BackupRestoreOperation.Restore:
                     App.Instance.MainContent.StorageBrowser.Load();
                     break;

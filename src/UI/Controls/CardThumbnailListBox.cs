@@ -14,7 +14,6 @@ namespace ZendeTia
             new PropertyMetadata(127.0, OnItemHeightPropertyChanged));
         private static void OnItemHeightPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            double height = (double)(e.NewValue);
         }
         public double ItemHeight { get => (double)(GetValue(ItemHeightProperty)); set => SetValue(ItemHeightProperty, value); }
     }

@@ -53,8 +53,7 @@ namespace ZendeTia {
 
         public void Add(FrameworkElement elem) {
             if (elem is ImageAsset) {
-                var ia = elem as ImageAsset;
-                ia.Cursor = System.Windows.Input.Cursors.Hand;
+                elem.Cursor = System.Windows.Input.Cursors.Hand;
                 elem.MouseLeftButtonDown += elem_MouseLeftButtonDown;
                 elem.MouseLeftButtonUp += elem_MouseLeftButtonUp;
                 elem.MouseMove += elem_MouseMove;

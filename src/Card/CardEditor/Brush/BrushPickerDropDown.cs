@@ -17,7 +17,7 @@ namespace ZendeTia
 
         public static readonly DependencyProperty SelectedBrushProperty =
             DependencyProperty.Register("SelectedBrush", typeof(Brush), typeof(BrushPickerDropDown),
-            new PropertyMetadata((Brush)null, OnSelectedBrushChanged));
+            new PropertyMetadata(null, OnSelectedBrushChanged));
 
         private ComboBoxEx comboBox;
         private Brush customColor;

@@ -17,8 +17,7 @@ namespace ZendeTia
         {
             {
                 base.OnDrop(e);
-                IDataObject data = e.Data;
-                FileInfo[] fileInfo = (FileInfo[])data.GetData(DataFormats.FileDrop);
+                FileInfo[] fileInfo = (FileInfo[])e.Data.GetData(DataFormats.FileDrop);
                 foreach (FileInfo file in fileInfo)
                 {
                     if (IsSupportedExtension(file.Extension))
