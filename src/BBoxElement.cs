@@ -192,22 +192,22 @@ namespace ZendeTia
 
                 if (current.HorizontalAlignment == HorizontalAlignment.Left)
                 {
-                    bits |= 2;
+                    bits |= (int)DragDirection.Left;
                 }
 
                 if (current.VerticalAlignment == VerticalAlignment.Top)
                 {
-                    bits |= 1;
+                    bits |= (int)DragDirection.Top;
                 }
 
                 if (current.HorizontalAlignment == HorizontalAlignment.Right)
                 {
-                    bits |= 4;
+                    bits |= (int)DragDirection.Right;
                 }
 
                 if (current.VerticalAlignment == VerticalAlignment.Bottom)
                 {
-                    bits |= 8;
+                    bits |= (int)DragDirection.Bottom;
                 }
 
                 if (this.ControlPointDragged != null)

@@ -9,22 +9,22 @@ namespace ZendeTia {
 
         public Color SpectrumIterator(double hue) {
             hue *= 6;
-            byte remainder = (byte)(hue % 255d);
-            switch ((int)(hue / 255.0d)) {
+            byte remainder = (byte)(hue % Maximum);
+            switch ((int)(hue / Maximum)) {
                 case 0:                    
-                    return Color.FromArgb(255, 255, remainder, 0);
+                    return Color.FromArgb(Maximum, Maximum, remainder, Minimum);
                 case 1:                    
-                    return Color.FromArgb(255, (byte)(255 - remainder), 255, 0);
+                    return Color.FromArgb(Maximum, (byte)(Maximum - remainder), Maximum, Minimum);
                 case 2:                    
-                    return Color.FromArgb(255, 0, 255, remainder);
+                    return Color.FromArgb(Maximum, Minimum, Maximum, remainder);
                 case 3:                    
-                    return Color.FromArgb(255, 0, (byte)(255 - remainder), 255);
+                    return Color.FromArgb(Maximum, Minimum, (byte)(Maximum - remainder), Maximum);
                 case 4:
-                    return Color.FromArgb(255, remainder, 0, 255);
+                    return Color.FromArgb(Maximum, remainder, Minimum, Maximum);
                 case 5:
-                    return Color.FromArgb(255, 255, 0, (byte)(255 - remainder));
+                    return Color.FromArgb(Maximum, Maximum, Minimum, (byte)(Maximum - remainder));
                 case 6:
-                    return Color.FromArgb(255, 255, remainder, 0);
+                    return Color.FromArgb(Maximum, Maximum, remainder, Minimum);
                 default:
                     break;
             }
@@ -40,32 +40,32 @@ namespace ZendeTia {
             hue /= 360d;
             if (!(sat > 0d))  // return early if grayscale
             {
-                byte gray = (byte)(val * 255d);
-                return Color.FromArgb(255, gray, gray, gray);
+                byte gray = (byte)(val * Maximum);
+                return Color.FromArgb(Maximum, gray, gray, gray);
             }
             double var_h = hue * 6d;
             if (var_h >= 6d)
                 var_h = 0d;  // H must be < 1.
             int var_i = (int)Math.Floor(var_h);
-            byte v_val = (byte)Math.Round(255d * val);
-            byte v = (byte)Math.Round(255d * val * (1d - sat));
-            byte p = (byte)Math.Round(255d * val * (1d - (sat * (var_h - var_i))));
-            byte t = (byte)Math.Round(255d * val * (1d - (sat * (1d - (var_h - var_i)))));
+            byte v_val = (byte)Math.Round(Maximum * val);
+            byte v = (byte)Math.Round(Maximum * val * (1d - sat));
+            byte p = (byte)Math.Round(Maximum * val * (1d - (sat * (var_h - var_i))));
+            byte t = (byte)Math.Round(Maximum * val * (1d - (sat * (1d - (var_h - var_i)))));
             switch (var_i) {
                 case 0:
-                    return Color.FromArgb(255, v_val, t, v);
+                    return Color.FromArgb(Maximum, v_val, t, v);
                 case 1:
-                    return Color.FromArgb(255, p, v_val, v);
+                    return Color.FromArgb(Maximum, p, v_val, v);
                 case 2:
-                    return Color.FromArgb(255, v, v_val, t);
+                    return Color.FromArgb(Maximum, v, v_val, t);
                 case 3:
-                    return Color.FromArgb(255, v, p, v_val);
+                    return Color.FromArgb(Maximum, v, p, v_val);
                 case 4:
-                    return Color.FromArgb(255, t, v, v_val);
+                    return Color.FromArgb(Maximum, t, v, v_val);
                 case 5:
-                    return Color.FromArgb(255, v_val, v, p);
+                    return Color.FromArgb(Maximum, v_val, v, p);
                 default:
-                    return Color.FromArgb(0, 0, 0, 0);
+                    return Color.FromArgb(Minimum, Minimum, Minimum, Minimum);
             }
         }
 

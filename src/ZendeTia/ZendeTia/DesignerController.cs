@@ -118,11 +118,11 @@ namespace ZendeTia {
             SelectedElement.Width = newvars.X;
             SelectedElement.Height = newvars.Y;
             Point etrans;
-            if ((resizemask & 2) == 2) {
+            if ((resizemask & (int)DragDirection.Left) == (int)DragDirection.Left) {
                 etrans = transform.Inverse.Transform(new Point(horizChange, 0));
                 Canvas.SetLeft(SelectedElement, Canvas.GetLeft(SelectedElement) - etrans.X);
             }
-            if ((resizemask & 1) == 1) {
+            if ((resizemask & (int)DragDirection.Top) == (int)DragDirection.Top) {
                 etrans = transform.Inverse.Transform(new Point(0, vertChange));
                 Canvas.SetTop(SelectedElement, Canvas.GetTop(SelectedElement) - etrans.Y);
             }

@@ -230,14 +230,14 @@ namespace ZendeTia
                             top = 307.87 - _padding - height;
                         }
 
-                        if (left < 10d)
+                        if (left < _padding)
                         {
-                            left = 10d;
+                            left = _padding;
                         }
 
-                        if (top < 10d)
+                        if (top < _padding)
                         {
-                            top = 10d;
+                            top = _padding;
                         }
 
                         xe.Attribute(h.av.arf(8126)).SetValue(left / 400d);
