@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ZendeTia.Tests
 {
-    /// <summary>Card faces: text and formatting (J13), images and media (J14), arranging (J15), symbols (J16), the text box menu (J17).</summary>
+    /// <summary>Card faces: text and formatting, images and media, arranging, symbols, the text box menu.</summary>
     public class FaceTests : AppTest
     {
         /// <summary>The element on screen with this x:Name (the first, where windows share names).</summary>

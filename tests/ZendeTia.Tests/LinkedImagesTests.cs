@@ -54,7 +54,7 @@ namespace ZendeTia.Tests
         public void Dispose() => listener.Stop();
     }
 
-    /// <summary>Linked images (J28), format cards (J29), print (J30).</summary>
+    /// <summary>Linked images, format cards, print.</summary>
     public class LinkedImagesTests : AppTest
     {
         static XDocument Stored()

@@ -11,7 +11,7 @@ using static ZendeTia.Tests.StorageTests;
 
 namespace ZendeTia.Tests
 {
-    /// <summary>J25-J27: settings, backup and restore points, import and export of the storage.</summary>
+    /// <summary>Settings, backup and restore points, import and export of the storage.</summary>
     public class SettingsTests : AppTest
     {
         static string Groups => string.Join(";", AppSession.Find<StorageBrowser>("StorageBrowser").CardGroups.Select(g => g.Name));

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ZendeTia.Tests
 {
-    /// <summary>J6-J8: card groups and sets in the storage browser, opening a set, importing a text file.</summary>
+    /// <summary>Card groups and sets in the storage browser, opening a set, importing a text file.</summary>
     public class StorageTests : AppTest
     {
         static StorageBrowser Browser => AppSession.Find<StorageBrowser>("StorageBrowser");
